@@ -23,6 +23,7 @@ using Ionic.Zip;
 using AppUpdater.Core;
 using DuplicateFinder.Core;
 using DuplicateFinder.AppSettings;
+using Settings = DuplicateFinder.AppSettings.Settings;
 using DuplicateFinder.Extension;
 using DuplicateFinder.UserControls;
 
@@ -160,7 +161,7 @@ namespace DuplicateFinder
                 {
                     using (BackgroundWorker bwRestore = new BackgroundWorker())
                     {
-                        var bkFiles = rstview.lstBackFileCollection.Where(b => b.Checked);
+                        var bkFiles = rstview.lstBackFileCollection.Where(b => b.Checked).ToList();
                         bwRestore.DoWork += (object s, DoWorkEventArgs d) =>
                         {
                             ShowProgress();
@@ -170,7 +171,7 @@ namespace DuplicateFinder
                             foreach (BackUpFile bkf in bkFiles)
                             {
                                 CurrentCount++;
-                                UpdateStatus("Restoring File " + CurrentCount + " of " + TotalCount);
+                                ShowProgressText("Restoring File " + CurrentCount + " of " + TotalCount);
 
                                 if (File.Exists(bkf.FilePath))
                                 {
@@ -201,7 +202,7 @@ namespace DuplicateFinder
                                         Int64 converted = Convert.ToInt64(updatekey);
                                         string freesize = (converted - bkf.Length).ToString();
                                         DuplicateFinder.Core.RegistryHelper.SetRegistryKeyValue("FreeSpace", (Object)freesize);
-                                        rstview.lstBackFileCollection.Remove(bkf);
+                                        Dispatcher.Invoke(() => rstview.lstBackFileCollection.Remove(bkf));
                                     }
                                     if (File.Exists(destinationFile))
                                     {
@@ -222,6 +223,11 @@ namespace DuplicateFinder
                                 HideProgress();
                                 return;
                             }
+                            ObjTwritter.IsRestored = true;
+                            ObjTwritter.RestoreDate = DateTime.Now;
+                            ObjTwritter.Save();
+                            HideProgress();
+                            LoadHistoryDetails();
                         };
                         bwRestore.RunWorkerAsync();
                     }
@@ -231,7 +237,7 @@ namespace DuplicateFinder
                     if (!System.IO.File.Exists(System.IO.Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\BackUp.zip"))) { CustomMessageBox.Show("The Backup file is missing", "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Hand); return; }
                     using (BackgroundWorker bwRestore = new BackgroundWorker())
                     {
-                        var bkFiles = rstview.lstBackFileCollection.Where(b => b.Checked);
+                        var bkFiles = rstview.lstBackFileCollection.Where(b => b.Checked).ToList();
                         bwRestore.DoWork += (object s, DoWorkEventArgs d) =>
                         {
                             ShowProgress();
@@ -245,15 +251,10 @@ namespace DuplicateFinder
                                     string text;
                                     while ((text = reader.ReadLine()) != null)
                                     {
-                                        int index = text.LastIndexOf("\\");
-                                        if (index == -1)
-                                        {
-                                            pathList.Add(text + "\\", "");
-                                        }
-                                        else
-                                        {
-                                            pathList.Add(text.Substring(index + 1), text.Substring(0, index) + "\\");
-                                        }
+                                        // Each line is "original path||backup path"; the backup file name is the
+                                        // zip entry's name, and the original folder is where it goes back.
+                                        string original = text.Substring(0, text.IndexOf("||"));
+                                        pathList.Add(text.Substring(text.LastIndexOf("\\") + 1), original.Substring(0, original.LastIndexOf("\\")));
                                     }
                                 }
                             }
@@ -263,8 +264,8 @@ namespace DuplicateFinder
                             foreach (BackUpFile bkf in bkFiles)
                             {
                                 CurrentCount++;
-                                UpdateStatus("Restoring File " + CurrentCount + " of " + TotalCount);
-                                ZipFile zip = new ZipFile(System.IO.Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\BackUp.zip"));
+                                ShowProgressText("Restoring File " + CurrentCount + " of " + TotalCount);
+                                using (ZipFile zip = new ZipFile(System.IO.Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\BackUp.zip")))
                                 if (zip.ContainsEntry(bkf.UniqueName))
                                 {
                                     string destinationPath = pathList[bkf.UniqueName];
@@ -283,7 +284,9 @@ namespace DuplicateFinder
                                     {
                                         try
                                         {
-                                            zip.ExtractSelectedEntries(bkf.UniqueName, string.Empty, restorepath, ExtractExistingFileAction.OverwriteSilently);
+                                            // The entry is written under the file's own name, not its unique one.
+                                            using (FileStream output = File.Create(destinationFile)) { zip[bkf.UniqueName].Extract(output); }
+                                            File.SetLastWriteTime(destinationFile, zip[bkf.UniqueName].LastModified);
                                             String createTime = destinationFile + ".clonecreate";
                                             String Creationcreate = destinationFile + ".clonemodify";
                                             String accessTime = destinationFile + ".cloneaccess";
@@ -318,11 +321,11 @@ namespace DuplicateFinder
                                     }
                                     if (IsFileRestored)
                                     {
-                                        zip.RemoveSelectedEntries(bkf.UniqueName);
+                                        zip.RemoveEntry(bkf.UniqueName);
                                         zip.Save();
                                         string updatekey = DuplicateFinder.Core.RegistryHelper.GetRegistryKeyValue("FreeSpace").ToString();
-                                        DuplicateFinder.Core.RegistryHelper.SetRegistryKeyValue("FreeSpace", (Object)(Convert.ToInt64(updatekey) - info.Length));
-                                        rstview.lstBackFileCollection.Remove(bkf);
+                                        DuplicateFinder.Core.RegistryHelper.SetRegistryKeyValue("FreeSpace", (Object)(Convert.ToInt64(updatekey) - bkf.Length));
+                                        Dispatcher.Invoke(() => rstview.lstBackFileCollection.Remove(bkf));
                                     }
                                 }
                             }
@@ -338,6 +341,11 @@ namespace DuplicateFinder
                                 HideProgress();
                                 return;
                             }
+                            ObjTwritter.IsRestored = true;
+                            ObjTwritter.RestoreDate = DateTime.Now;
+                            ObjTwritter.Save();
+                            HideProgress();
+                            LoadHistoryDetails();
                         };
                         bwRestore.RunWorkerAsync();
                     }
@@ -611,7 +619,7 @@ namespace DuplicateFinder
                     {
                         TWriter.ActionPerformed = ActionSet.MOVETOBIN.ToString();
                         TWriter.Save();
-                        PerformMoveToBinAction();
+                        PerformMoveToBinAction(false);
                     }
                     else
                     {

@@ -1,7 +1,4 @@
-using AutoUpdaterDotNET;
-using CloneFinder.Core;
 using DuplicateFinder.Core;
-using MigrateWindows;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel;
@@ -15,10 +12,8 @@ using DuplicateFinder;
 using StringComparison = System.StringComparison;
 using Forms = System.Windows.Forms;
 using Win = System.Windows;
-using Microsoft.WindowsAPICodePack.Shell;
 using Ionic.Zip;
 using System.Xml.Serialization;
-using Microsoft.WindowsAPICodePack.Taskbar;
 using System.Security.Cryptography;
 using System.Diagnostics.PerformanceData;
 using System.Security.Principal;
@@ -28,7 +23,6 @@ using iTunesLib;
 using System.Management;
 using System.ServiceProcess;
 using System.Windows.Forms.VisualStyles;
-using Win32;
 
 namespace DuplicateFinder {
 	/// <summary>

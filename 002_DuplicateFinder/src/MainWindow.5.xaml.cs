@@ -22,11 +22,9 @@ using DuplicateFinder.UserControls;
 using DuplicateFinder.Extension;
 using Ionic.Zip;
 using Ionic.Zlib;
-using AutoUpdaterDotNET;
 using System.Windows.Threading;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using System.Windows.Markup;
-using CloneFinder.Core;
 using Newtonsoft.Json;
 using System.Runtime.InteropServices;
 using System.Security.AccessControl;
@@ -461,6 +459,7 @@ namespace DuplicateFinder
             actionWizard.btnClose.Click += new RoutedEventHandler(this.btnActionWizardClose_Click);
 
             actionWizard.ProcessActionEventHandler += new RoutedEventHandler(this.wizard_ProcessActionEventHandler);
+            actionWizard.MoveToBinEventHandler += new RoutedEventHandler(this.wizard_MoveToBinEventHandler);
 
             this.pnlModelContent.Children.Add((UIElement)actionWizard);
             modalPresenter.ShowModalContent();

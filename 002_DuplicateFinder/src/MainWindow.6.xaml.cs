@@ -525,8 +525,12 @@ namespace DuplicateFinder
 
         private void btnRemoveDeadLink_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            // Helper executables are expected in the same folder as the running assembly.
-            LaunchProcess.LaunchFile(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\ItuneDeadTracks.exe", isQuotedRequired: false);
+            pnlModelContent.Children.Clear();
+            UserControls.ItunesTrackView trackView = new UserControls.ItunesTrackView();
+            trackView.btnClose.Click += btnCloseItunes_Click;
+            trackView.CancelActionEventHandler += btnCloseItunes_Click;
+            pnlModelContent.Children.Add(trackView);
+            modalPresenter.ShowModalContent();
         }
 
         private void btnRemoveEmptyFolder_PreviewMouseDown(object sender, MouseButtonEventArgs e)

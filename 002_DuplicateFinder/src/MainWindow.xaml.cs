@@ -1,4 +1,3 @@
-using AutoUpdaterDotNET;
 using DuplicateFinder.Core;
 using DuplicateFinder.UserControls;
 using Ionic.Zip;
@@ -282,6 +281,9 @@ namespace DuplicateFinder
 
         void settings_Click(object sender, RoutedEventArgs e)
         {
+            // Signing out removes every stored cloud credential.
+            Directory.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Clone Files Checker\\Credentials"), true);
+            CustomMessageBox.Show("You have been signed out from all cloud drives.", "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         private void btnShowRegView_Click(object sender, RoutedEventArgs e)
@@ -451,7 +453,7 @@ namespace DuplicateFinder
                 btnSelectionOption.IsEnabled = true;
             }
         }
-        private void DisableUI(bool IsNewScan)
+        private void DisableUI(bool isEnabled)
         {
             lvFiles.IsEnabled = false;
             btnAllFileFilter.IsChecked = new bool?(false);
@@ -464,7 +466,7 @@ namespace DuplicateFinder
                 btnExport.IsEnabled = false;
             }
 
-            if (IsNewScan)
+            if (isEnabled)
             {
                 ResetMediaElement();
                 pnlMedia.Visibility = Visibility.Collapsed;
