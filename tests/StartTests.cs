@@ -63,6 +63,11 @@ namespace DuplicateFinder.Tests
 
             RegistryHelper.SetRegistryKeyValue("InvalidKeys", "XXXX-0000-0000-0000,AAAA-BBBB-CCCC-DDDD");
             Assert.Equal(AppStatus.LicenceseExpired, AppManager.IsValidApp().Status);
+
+            // A key the licence server refuses at start is cleared, and the copy is in trial again.
+            AppManagerResponse verified = AppManager.VerifyOnStartUp();
+            Assert.Equal(AppStatus.Trail, verified.Status);
+            Assert.False(Convert.ToBoolean(RegistryHelper.GetRegistryKeyValue("IsOfflineRegistered")));
         }
 
         [Fact]

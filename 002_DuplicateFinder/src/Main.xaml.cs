@@ -469,10 +469,7 @@ namespace DuplicateFinder
         //LINKS E View
         private void VideoHyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            if (!string.IsNullOrEmpty(Settings.Default.videoTutorialPath))
-            {
-                Process.Start(new ProcessStartInfo("https://www.vendor.example/vidtutorial.html"));
-            }
+            Process.Start(new ProcessStartInfo(string.IsNullOrEmpty(Settings.Default.videoTutorialPath) ? e.Uri.AbsoluteUri : Settings.Default.videoTutorialPath));
 
             e.Handled = true;
         }

@@ -59,12 +59,15 @@ namespace DuplicateFinder.Core
             return upperCasedFolders.Select(f => f.TrimEnd(Path.DirectorySeparatorChar)).Any(f => f.Length > 0 && (path == f || path.StartsWith(f + Path.DirectorySeparatorChar)));
         }
 
+        /// <summary>
+        /// Applies to the folders found under an included folder, not to the included folder
+        /// itself.
+        /// </summary>
         public bool IsFolderSkipped(DirectoryInfo folder)
         {
             string name = folder.Name.ToUpperInvariant();
-            bool isRoot = folder.Parent == null;
-            return (!isRoot && IgnoreHiddenFiles && folder.Attributes.HasFlag(FileAttributes.Hidden))
-                || (!isRoot && IgnoreSystemFolder && (folder.Attributes.HasFlag(FileAttributes.System) || name == "SYSTEM VOLUME INFORMATION"))
+            return (IgnoreHiddenFiles && folder.Attributes.HasFlag(FileAttributes.Hidden))
+                || (IgnoreSystemFolder && (folder.Attributes.HasFlag(FileAttributes.System) || name == "SYSTEM VOLUME INFORMATION"))
                 || (IgnoreRecycleBin && (name == "$RECYCLE.BIN" || name == "RECYCLER" || name == "RECYCLED"));
         }
 
@@ -92,11 +95,11 @@ namespace DuplicateFinder.Core
             while (folders.Count > 0 && !isStopped())
             {
                 DirectoryInfo folder = folders.Pop();
-                if (!folder.Exists || IsUnder(folder.FullName, excludedFolders) || IsFolderSkipped(folder))
+                if (!folder.Exists || IsUnder(folder.FullName, excludedFolders))
                     continue;
                 try
                 {
-                    foreach (DirectoryInfo child in folder.GetDirectories())
+                    foreach (DirectoryInfo child in folder.GetDirectories().Where(d => !IsFolderSkipped(d)))
                         folders.Push(child);
                     foreach (FileInfo file in folder.GetFiles())
                     {
