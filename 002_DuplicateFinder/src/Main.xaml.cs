@@ -74,7 +74,8 @@ namespace DuplicateFinder
                             }
                         }
                     }
-                    foreach (ZipEntry entry in ZipFile.Read(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, Object.TransactionId + "\\BackUp.zip")).EntriesSorted)
+                    using (ZipFile backUpZip = ZipFile.Read(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, Object.TransactionId + "\\BackUp.zip")))
+                    foreach (ZipEntry entry in backUpZip.EntriesSorted)
                     {
                         string key = entry.FileName;
                         BackUpFile backfile = new BackUpFile();
