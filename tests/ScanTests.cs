@@ -101,7 +101,7 @@ namespace DuplicateFinder.Tests
             string path = Write("abc.txt", "abc");
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", cDuplicateFinder.ComputeHash(path, EHashAlgorithm.AUDIO_HASH_VERY_QUICK));
             Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", cDuplicateFinder.ComputeHash(path, EHashAlgorithm.AUDIO_HASH_QUICK));
-            Assert.Equal("C2412435", cDuplicateFinder.ComputeHash(path, EHashAlgorithm.AUDIO_HASH_LONG));
+            Assert.Equal("352441C2", cDuplicateFinder.ComputeHash(path, EHashAlgorithm.AUDIO_HASH_LONG));
         }
 
         [Fact]
@@ -129,6 +129,15 @@ namespace DuplicateFinder.Tests
             finder.GoFindMusic(ref timeTaken, ref total);
             Assert.Equal(new[] { "one.mp3", "three.mp3", "two.mp3" }, Names(finder));
             Assert.Equal("", new Tag(finder.Files[0].Tag).Track);
+
+            // Every file has a duration: with a text tag chosen, untagged files are not grouped.
+            finder.IsDurationCompare = true;
+            finder.GoFindMusic(ref timeTaken, ref total);
+            Assert.Equal(new[] { "one.mp3", "three.mp3", "two.mp3" }, Names(finder));
+
+            finder.IsTitleCompare = false;
+            finder.GoFindMusic(ref timeTaken, ref total);
+            Assert.Equal(5, finder.Files.Count);
         }
 
         [Fact]

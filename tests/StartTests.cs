@@ -15,6 +15,7 @@ namespace DuplicateFinder.Tests
         public void FirstRunWritesTheValuesAndDefaultPathsTheProgramReads()
         {
             Assert.True(RegistryHelper.IsFirstRun());
+            Settings.Default.BackUpPath = string.Empty;
             Functions.SetDefaultPaths();
             RegistryHelper.SetAppInfoOnFirstRun();
 
@@ -27,6 +28,15 @@ namespace DuplicateFinder.Tests
             Assert.Equal(Settings.Default.BackUpPath, Functions.APPDATAPATH);
             Assert.Contains(Settings.Default.ExcludedPath.Cast<string>(), p => p.EndsWith("Clone Files Checker"));
             Assert.DoesNotContain(string.Empty, Settings.Default.ExcludedPath.Cast<string>());
+        }
+
+        [Fact]
+        public void SavingSettingsWithNoExcludedFolderKeepsTheChosenBackupFolder()
+        {
+            Functions.SetDefaultPaths();
+
+            Assert.Equal(Path.Combine(Root, "History"), Settings.Default.BackUpPath);
+            Assert.Contains(Settings.Default.ExcludedPath.Cast<string>(), p => p.EndsWith("Clone Files Checker"));
         }
 
         [Fact]
@@ -73,7 +83,7 @@ namespace DuplicateFinder.Tests
         [Fact]
         public void FolderContextMenuEntryIsWrittenAndRemoved()
         {
-            const string menuKey = "Software\\Classes\\Directory\\shell\\Scan with CloneFilesChecker";
+            const string menuKey = "Software\\Classes\\Folder\\shell\\Scan with CloneFilesChecker";
             FolderShellExtension.AddOption_ContextMenu();
             using (RegistryKey command = Registry.CurrentUser.OpenSubKey(menuKey + "\\command"))
             {

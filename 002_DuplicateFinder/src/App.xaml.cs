@@ -63,6 +63,7 @@ namespace DuplicateFinder
                     this.applicationStatus = resp.Status;
                     this.expWin = new ExpirationWindow();
                     expWin.ucExpireBox.txtExpireMes.Text = "Trial Restricted to 100Mb Data";
+                    expWin.ucExpireBox.txtGroupMessage.Visibility = Visibility.Collapsed;
                     expWin.ucExpireBox.Triallink.Click += Triallink_Click;
                     expWin.ucExpireBox.Purchaselink.Click += Purchaselink_Click;
                     expWin.ucExpireBox.btnPurchase.Click += btnPurchase_Click;
@@ -110,9 +111,9 @@ namespace DuplicateFinder
 
         void Purchaselink_Click(object sender, RoutedEventArgs e)
         {
-            expWin.Close();
             MainWindow mainWindow = new MainWindow(AppStatus.Trail);
             mainWindow.Show();
+            expWin.Close();
         }
 
         protected override void OnStartup(StartupEventArgs e)

@@ -633,16 +633,15 @@ namespace DuplicateFinder {
 
 
         /// <summary>
-        /// Returns true when the file's directory matches any filter entry; with IsIncludeChild a
-        /// substring test is used, so the filter path may occur anywhere in the directory path, not
-        /// just as a prefix. An empty filter list returns false.
+        /// Returns true when the file's directory matches any filter entry; with IsIncludeChild the
+        /// folders under the entry match too. An empty filter list returns false.
         /// </summary>
         private bool IsFilePathExistInFilterList(string filePath, ObservableCollection<CustomSelector.FilterLocation> filteredPathList) {
             bool IsExist = false;
             var testPath = Path.GetDirectoryName(filePath);
             foreach (var eachfilteredPath in filteredPathList) {
                 if (eachfilteredPath.IsIncludeChild) {
-                    IsExist = (testPath.Contains(eachfilteredPath.Path)) ? true : false;
+                    IsExist = (testPath == eachfilteredPath.Path || testPath.StartsWith(eachfilteredPath.Path.TrimEnd('\\') + "\\")) ? true : false;
                 } else {
                     IsExist = (testPath == eachfilteredPath.Path) ? true : false;
                 }

@@ -97,6 +97,7 @@ namespace DuplicateFinder
                         string NewFileName_With_Path = GetFileNameWithColliosion(destination, item.FilePath);
                         File.Move(item.FilePath, NewFileName_With_Path);
                         item.ActionDone = true;
+                        lstCollection.First(c => c.IsGroup && c.GrpNumber == item.GrpNumber).ActionDone = true;
                         item.Checked = false;
                         files_success += 1;
 
@@ -263,6 +264,7 @@ namespace DuplicateFinder
                         File.SetAttributes(item.FilePath, FileAttributes.Normal); //wi6_822
                         File.Delete(item.FilePath);
                         item.ActionDone = true;
+                        lstCollection.First(c => c.IsGroup && c.GrpNumber == item.GrpNumber).ActionDone = true;
                         item.Checked = false;
                         files_success += 1;
                     }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using DuplicateFinder.AppSettings;
 using DuplicateFinder.Extension;
@@ -24,10 +25,16 @@ namespace DuplicateFinder.Core
     }
 
     /// <summary>
-    /// One row of the results list: a file, or the header row of its group.
+    /// One row of the results list: a file, or the header row of its group. Actions change
+    /// Checked and ActionDone on rows already shown, so both notify the list.
     /// </summary>
-    public class DuplicateFilesList
+    public class DuplicateFilesList : INotifyPropertyChanged
     {
+        private bool actionDone;
+        private bool isChecked;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public string Name { get; set; }
         public string FilePath { get; set; }
         public string Type { get; set; }
@@ -38,11 +45,28 @@ namespace DuplicateFinder.Core
         public long LastWriteDate { get; set; }
         public string Key { get; set; }
         public FileGroup FileType { get; set; }
-        public bool ActionDone { get; set; }
+        public bool ActionDone
+        {
+            get { return actionDone; }
+            set
+            {
+                actionDone = value;
+                OnPropertyChanged("ActionDone");
+                OnPropertyChanged("IsActionEnable");
+            }
+        }
         public bool IsGroup { get; set; }
         public int GrpNumber { get; set; }
         public string BackColor { get; set; }
-        public bool Checked { get; set; }
+        public bool Checked
+        {
+            get { return isChecked; }
+            set
+            {
+                isChecked = value;
+                OnPropertyChanged("Checked");
+            }
+        }
         public Tag Tags { get; set; }
 
         /// <summary>
@@ -51,6 +75,12 @@ namespace DuplicateFinder.Core
         public bool IsActionEnable
         {
             get { return !ActionDone; }
+        }
+
+        private void OnPropertyChanged(string name)
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(name));
         }
 
         public string ModifiedDate

@@ -24,12 +24,13 @@ namespace DuplicateFinder.Core
         }
 
         /// <summary>
-        /// Sets the backup path and the excluded folders (Windows and this program's own data) to
-        /// their defaults and saves them.
+        /// Sets the backup path, when none is set, and the excluded folders (Windows and this
+        /// program's own data) to their defaults and saves them.
         /// </summary>
         public static void SetDefaultPaths()
         {
-            Settings.Default.BackUpPath = Path.Combine(AppFolder, "History");
+            if (string.IsNullOrEmpty(Settings.Default.BackUpPath))
+                Settings.Default.BackUpPath = Path.Combine(AppFolder, "History");
             StringCollection excluded = new StringCollection();
             foreach (string folder in new[] { Environment.GetFolderPath(Environment.SpecialFolder.Windows), AppFolder })
             {

@@ -9,7 +9,7 @@ namespace DuplicateFinder.Core
     public static class RegistryHelper
     {
         public const string AppKey = "Software\\Clone Files Checker";
-        private const string FolderMenuKey = "Software\\Classes\\Directory\\shell\\";
+        private const string FolderMenuKey = "Software\\Classes\\Folder\\shell\\";
         private const string PolicyKey = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Policies\\System";
 
         public static bool IsFirstRun()

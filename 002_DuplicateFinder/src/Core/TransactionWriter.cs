@@ -6,17 +6,18 @@ namespace DuplicateFinder.Core
 {
     /// <summary>
     /// The history record of one scan and the action taken on its results, saved as
-    /// Transaction.xml in the transaction's folder under Functions.APPDATAPATH.
+    /// Transaction.xml in the transaction's folder under Functions.APPDATAPATH. The members the
+    /// History list binds are properties.
     /// </summary>
     public class TransactionWriter
     {
         public const string FileName = "Transaction.xml";
 
-        public string TransactionId;
+        public string TransactionId { get; set; }
         public DateTime TransactionDate;
-        public string TransactionTime;
+        public string TransactionTime { get; set; }
         public string ActionPerformed;
-        public string FileScanMode;
+        public string FileScanMode { get; set; }
         public string TimeTaken;
         public string TotalDupicateFiles = "0";
         public string TotalGroups = "0";

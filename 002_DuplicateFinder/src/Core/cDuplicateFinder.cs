@@ -79,14 +79,15 @@ namespace DuplicateFinder.Core
         }
 
         /// <summary>
-        /// Music-tag grouping over the track locations of an iTunes library (URL-escaped paths).
+        /// Music-tag grouping over the track locations of an iTunes library (URL-escaped paths);
+        /// locations that are not files (streams) are skipped, like missing files.
         /// </summary>
         public bool GoFindITunesMusic(ref long timeTaken, ref int totalFileScan, List<string> locations)
         {
             Stopwatch watch = Stopwatch.StartNew();
             stopped = false;
             Progress(1, "Reading the iTunes library", 0);
-            List<cSimpleFile> files = locations.Select(l => new FileInfo(Uri.UnescapeDataString(l))).Where(f => f.Exists)
+            List<cSimpleFile> files = locations.Where(l => !l.Contains("://")).Select(l => new FileInfo(Uri.UnescapeDataString(l))).Where(f => f.Exists)
                 .GroupBy(f => f.FullName, StringComparer.OrdinalIgnoreCase).Select(g => new cSimpleFile(g.First())).ToList();
             totalFileScan = files.Count;
             FindMusic(files);
@@ -107,7 +108,8 @@ namespace DuplicateFinder.Core
 
         /// <summary>
         /// Each file's key joins the chosen tags (and its content hash when content is compared);
-        /// files with one key form a group. A file with none of the chosen tags gets no key.
+        /// files with one key form a group. A file with none of the chosen text tags (title, artist,
+        /// album, track; duration and bit rate when no text tag is chosen) gets no key.
         /// </summary>
         private void FindMusic(List<cSimpleFile> files)
         {
@@ -125,9 +127,10 @@ namespace DuplicateFinder.Core
                 if (IsArtistCompare) parts.Add(file.Tag.Artist);
                 if (IsAlbumCompare) parts.Add(file.Tag.Album);
                 if (IsTrackCompare) parts.Add(file.Tag.Track == -1 ? "" : file.Tag.Track.ToString());
+                int textTags = parts.Count;
                 if (IsDurationCompare) parts.Add(file.Tag.Duration == TimeSpan.Zero ? "" : ((long)file.Tag.Duration.TotalSeconds).ToString());
                 if (IsBitRateCompare) parts.Add(file.Tag.BitRate == -1 ? "" : file.Tag.BitRate.ToString());
-                bool hasTag = parts.Any(p => !string.IsNullOrWhiteSpace(p));
+                bool hasTag = parts.Take(textTags > 0 ? textTags : parts.Count).Any(p => !string.IsNullOrWhiteSpace(p));
                 if (IsContentCompare) parts.Add(file.Hash);
                 file.key = hasTag || (IsContentCompare && file.Hash != string.Empty) ? string.Join("|", parts.Select(p => (p ?? "").Trim().ToLowerInvariant())) : string.Empty;
                 if (++read % 25 == 0)
@@ -168,7 +171,7 @@ namespace DuplicateFinder.Core
                 {
                     Crc32 crc = new Crc32();
                     crc.Append(stream);
-                    hash = crc.GetCurrentHash();
+                    return crc.GetCurrentHashAsUInt32().ToString("X8");
                 }
                 else
                 {

@@ -247,8 +247,8 @@ namespace DuplicateFinder.UserControls
             else
             {
                 // An empty list is never stored; Functions.SetDefaultPaths takes its place. So
-                // clearing every excluded folder and saving brings the default paths back rather
-                // than leaving none.
+                // clearing every excluded folder and saving brings the default excluded folders
+                // back rather than leaving none.
                 Functions.SetDefaultPaths();
             }
            
