@@ -166,21 +166,16 @@ namespace DuplicateFinder.Core
         {
             using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                byte[] hash;
                 if (algorithm == EHashAlgorithm.AUDIO_HASH_LONG)
                 {
                     Crc32 crc = new Crc32();
                     crc.Append(stream);
                     return crc.GetCurrentHashAsUInt32().ToString("X8");
                 }
-                else
+                using (HashAlgorithm hasher = algorithm == EHashAlgorithm.AUDIO_HASH_QUICK ? (HashAlgorithm)SHA1.Create() : MD5.Create())
                 {
-                    using (HashAlgorithm hasher = algorithm == EHashAlgorithm.AUDIO_HASH_QUICK ? (HashAlgorithm)SHA1.Create() : MD5.Create())
-                    {
-                        hash = hasher.ComputeHash(stream);
-                    }
+                    return BitConverter.ToString(hasher.ComputeHash(stream)).Replace("-", "");
                 }
-                return BitConverter.ToString(hash).Replace("-", "");
             }
         }
 
