@@ -163,6 +163,7 @@ namespace DuplicateFinder
                     using (BackgroundWorker bwRestore = new BackgroundWorker())
                     {
                         var bkFiles = rstview.lstBackFileCollection.Where(b => b.Checked).ToList();
+                        int failedCount = 0;
                         bwRestore.DoWork += (object s, DoWorkEventArgs d) =>
                         {
                             ShowProgress();
@@ -191,12 +192,12 @@ namespace DuplicateFinder
                                     FileInfo info = new FileInfo(destinationFile);
                                     if (info.Exists)
                                     {
-                                        string newFile = bkf.Name.Insert(bkf.Name.LastIndexOf('.'), "_" + new Random().Next(1000, 9999));
+                                        string newFile = Path.GetFileNameWithoutExtension(bkf.Name) + "_" + new Random().Next(1000, 9999) + Path.GetExtension(bkf.Name);
                                         destinationFile = destinationPath + "\\" + newFile;
                                     }
                                     if (!Directory.Exists(destinationPath)) { Directory.CreateDirectory(destinationPath); }
 
-                                    if (!File.Exists(destinationFile)) { try { File.Move(bkf.FilePath, destinationFile); IsFileRestored = true; } catch { } }
+                                    if (!File.Exists(destinationFile)) { try { File.Move(bkf.FilePath, destinationFile); IsFileRestored = true; } catch { failedCount++; } }
                                     if (IsFileRestored)
                                     {
                                         string updatekey = DuplicateFinder.Core.RegistryHelper.GetRegistryKeyValue("FreeSpace").ToString();
@@ -229,6 +230,7 @@ namespace DuplicateFinder
                             ObjTwritter.Save();
                             HideProgress();
                             LoadHistoryDetails();
+                            if (failedCount > 0) { CustomMessageBox.Show(failedCount + " file(s) could not be restored.", "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Hand); }
                         };
                         bwRestore.RunWorkerAsync();
                     }
@@ -239,6 +241,7 @@ namespace DuplicateFinder
                     using (BackgroundWorker bwRestore = new BackgroundWorker())
                     {
                         var bkFiles = rstview.lstBackFileCollection.Where(b => b.Checked).ToList();
+                        int failedCount = 0;
                         bwRestore.DoWork += (object s, DoWorkEventArgs d) =>
                         {
                             ShowProgress();
@@ -276,7 +279,7 @@ namespace DuplicateFinder
                                     bool IsFileRestored = false;
                                     if (info.Exists)
                                     {
-                                        string newFile = info.Name.Insert(info.Name.LastIndexOf('.'), "_" + new Random().Next(1000, 9999));
+                                        string newFile = Path.GetFileNameWithoutExtension(info.Name) + "_" + new Random().Next(1000, 9999) + Path.GetExtension(info.Name);
                                         destinationFile = destinationPath + "\\" + newFile;
                                     }
                                     if (!Directory.Exists(destinationPath)) { Directory.CreateDirectory(destinationPath); }
@@ -318,7 +321,7 @@ namespace DuplicateFinder
                                                 IsFileRestored = true;
                                             }
                                         }
-                                        catch { }
+                                        catch { failedCount++; }
                                     }
                                     if (IsFileRestored)
                                     {
@@ -347,6 +350,7 @@ namespace DuplicateFinder
                             ObjTwritter.Save();
                             HideProgress();
                             LoadHistoryDetails();
+                            if (failedCount > 0) { CustomMessageBox.Show(failedCount + " file(s) could not be restored.", "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Hand); }
                         };
                         bwRestore.RunWorkerAsync();
                     }
@@ -541,6 +545,8 @@ namespace DuplicateFinder
             ResetMediaElement();
             lvFiles.IsEnabled = false;
             ShowProgress(true);
+            // The rows are read here on the UI thread; the worker only works on this copy.
+            var items = lvFiles.Items.Cast<DuplicateFilesList>().ToList();
             using (BackgroundWorker bwScan = new BackgroundWorker())
             {
 
@@ -553,7 +559,7 @@ namespace DuplicateFinder
                     if (wzManger.IsHoldNewFiles)
                     {
                         int Counter = 0;
-                        foreach (DuplicateFilesList item in lvFiles.Items)
+                        foreach (DuplicateFilesList item in items)
                         {
                             Counter++;
                             if (!(item.IsGroup))
@@ -562,18 +568,18 @@ namespace DuplicateFinder
                                 if (!(item.ActionDone)) { item.Checked = true; }
                                 if (OriginalItem != null && OriginalItem.GrpNumber != item.GrpNumber)
                                 {
-                                    lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.GrpNumber == OriginalItem.GrpNumber && !j.IsGroup).Where(j => j.CreationDate == originalDate).FirstOrDefault().Checked = false;
+                                    items.Where(j => j.GrpNumber == OriginalItem.GrpNumber && !j.IsGroup).Where(j => j.CreationDate == originalDate).FirstOrDefault().Checked = false;
                                     OriginalItem = item;
-                                    originalDate = long.MinValue;
+                                    originalDate = item.CreationDate;
                                 }
                                 else if (item.CreationDate >= originalDate)
                                 {
                                     originalDate = item.CreationDate;
                                     OriginalItem = item;
                                 }
-                                if (Counter == lvFiles.Items.Count && originalDate != long.MinValue)
+                                if (Counter == items.Count && originalDate != long.MinValue)
                                 {
-                                    lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.GrpNumber == OriginalItem.GrpNumber && !j.IsGroup).Where(j => j.CreationDate == originalDate).FirstOrDefault().Checked = false;
+                                    items.Where(j => j.GrpNumber == OriginalItem.GrpNumber && !j.IsGroup).Where(j => j.CreationDate == originalDate).FirstOrDefault().Checked = false;
                                 }
                             }
                         }
@@ -581,7 +587,7 @@ namespace DuplicateFinder
                     else
                     {
                         int Counter = 0;
-                        foreach (DuplicateFilesList item in lvFiles.Items)
+                        foreach (DuplicateFilesList item in items)
                         {
                             Counter++;
                             if (!(item.IsGroup))
@@ -589,18 +595,18 @@ namespace DuplicateFinder
                                 if (!(item.ActionDone)) { item.Checked = true; }
                                 if (OriginalItem != null && OriginalItem.GrpNumber != item.GrpNumber)
                                 {
-                                    lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.GrpNumber == OriginalItem.GrpNumber && !j.IsGroup).Where(j => j.CreationDate == originalMaxDate).FirstOrDefault().Checked = false;
+                                    items.Where(j => j.GrpNumber == OriginalItem.GrpNumber && !j.IsGroup).Where(j => j.CreationDate == originalMaxDate).FirstOrDefault().Checked = false;
                                     OriginalItem = item;
-                                    originalMaxDate = long.MaxValue;
+                                    originalMaxDate = item.CreationDate;
                                 }
                                 else if (item.CreationDate <= originalMaxDate)
                                 {
                                     originalMaxDate = item.CreationDate;
                                     OriginalItem = item;
                                 }
-                                if (Counter == lvFiles.Items.Count && originalMaxDate != long.MinValue)
+                                if (Counter == items.Count && originalMaxDate != long.MinValue)
                                 {
-                                    lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.GrpNumber == OriginalItem.GrpNumber && !j.IsGroup).Where(j => j.CreationDate == originalMaxDate).FirstOrDefault().Checked = false;
+                                    items.Where(j => j.GrpNumber == OriginalItem.GrpNumber && !j.IsGroup).Where(j => j.CreationDate == originalMaxDate).FirstOrDefault().Checked = false;
                                 }
                             }
 

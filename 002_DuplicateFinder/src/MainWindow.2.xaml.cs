@@ -431,9 +431,13 @@ namespace DuplicateFinder
                     // overwritten and the saved name differs from the one picked.
                     string txmFilename = string.Concat(new object[] { Path.ChangeExtension(dialog.FileName, null), "_", DateTime.Now.Ticks.ToString(), ".csv" });
                     lvFiles.IsEnabled = false;
-                    StreamWriter sw = File.CreateText(txmFilename);
+                    StreamWriter sw = null;
+                    // Each field is quoted, with inner quotes doubled, so a comma in a name or path
+                    // stays inside its column.
+                    string Csv(object field) => "\"" + Convert.ToString(field).Replace("\"", "\"\"") + "\"";
                     try
                     {
+                        sw = File.CreateText(txmFilename);
                         //Write Headers
                         if (FileScanMode == 0)
                         {
@@ -449,31 +453,31 @@ namespace DuplicateFinder
                             if (list.IsGroup)
                             {
                                 // Group header rows are written with empty cells after the name.
-                                sw.Write(list.Name + ", , , , , ");
+                                sw.Write(Csv(list.Name) + ", , , , , ");
                             }
                             else if (FileScanMode == 0)
                             {
-                                // Fields are joined with commas and not quoted, so a comma inside
-                                // a name or path shifts the columns.
-                                sw.Write(list.Name + "," + list.Type + "," + list.Size + "," + list.ModifiedDate + "," + list.FilePath + "," + list.HashCode);
+                                sw.Write(Csv(list.Name) + "," + Csv(list.Type) + "," + Csv(list.Size) + "," + Csv(list.ModifiedDate) + "," + Csv(list.FilePath) + "," + Csv(list.HashCode));
                             }
                             else
                             {
-                                sw.Write(list.Name + ","
-                                    + list.Type + ","
-                                    + list.Size + ","
-                                    + list.ModifiedDate + ","
-                                    + list.FilePath + ","
-                                    + list.Tags.Title + ","
-                                    + list.Tags.Album + ","
-                                    + list.Tags.Artist + ","
-                                    + list.Tags.Track + ","
-                                    + list.Tags.Duration + ","
-                                    + list.Tags.BitRate + ","
-                                    + list.HashCode);
+                                sw.Write(Csv(list.Name) + ","
+                                    + Csv(list.Type) + ","
+                                    + Csv(list.Size) + ","
+                                    + Csv(list.ModifiedDate) + ","
+                                    + Csv(list.FilePath) + ","
+                                    + Csv(list.Tags.Title) + ","
+                                    + Csv(list.Tags.Album) + ","
+                                    + Csv(list.Tags.Artist) + ","
+                                    + Csv(list.Tags.Track) + ","
+                                    + Csv(list.Tags.Duration) + ","
+                                    + Csv(list.Tags.BitRate) + ","
+                                    + Csv(list.HashCode));
                             }
                             sw.Write(sw.NewLine);
                         }
+                        sw.Close();
+                        CustomMessageBox.Show(win, "Operation performed successfully.", "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
                     catch (Exception exception)
                     {
@@ -481,10 +485,7 @@ namespace DuplicateFinder
                     }
                     finally
                     {
-                        // This runs in finally, so the success message is shown even after the
-                        // error message.
-                        CustomMessageBox.Show(win, "Operation performed successfully.", "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Information);
-                        sw.Close();
+                        sw?.Close();
                     }
                     lvFiles.IsEnabled = true;
                 }
@@ -588,6 +589,7 @@ namespace DuplicateFinder
                         this.pgb.SetProgressText(5, 5, "Adding results to list", "0", "");
                         this.lstCollection = new ObservableCollection<DuplicateFilesList>();
                         lvFiles.ItemsSource = lstCollection;
+                        lvFiles.ItemContainerGenerator.StatusChanged -= new EventHandler(ItemContainerGenerator_StatusChanged);
                         lvFiles.ItemContainerGenerator.StatusChanged += new EventHandler(ItemContainerGenerator_StatusChanged);
                         int gpNumber = 0;
                         this.AddToMusicListView(true, true);
@@ -599,10 +601,8 @@ namespace DuplicateFinder
                         {
                             calculateStats(gpNumber);
                             // timeTaken is in 100-nanosecond ticks; dividing by 10,000,000 gives
-                            // whole seconds. The long division drops the remainder, so the
-                            // milliseconds part is always 0. For example, 25,000,000 ticks gives 2
-                            // seconds.
-                            TimeSpan span = TimeSpan.FromSeconds((double)(timeTaken / ((long)0x989680L)));
+                            // seconds. For example, 25,000,000 ticks gives 2.5 seconds.
+                            TimeSpan span = TimeSpan.FromSeconds((double)timeTaken / 0x989680L);
                             TWriter.TimeTaken = string.Format("{0:D2}h:{1:D2}m:{2:D2}s:{3:D3}ms", new object[] { span.Hours, span.Minutes, span.Seconds, span.Milliseconds });
                             TWriter.FileScanMode = FileScanMode == 1 ? "Music Search" : "iTunes Search";
                             TWriter.Save();
@@ -738,9 +738,8 @@ namespace DuplicateFinder
                         if (this._computing)
                         {
                             calculateStats(gpNumber);
-                            // Same ticks-to-seconds conversion as the music path; the fraction of
-                            // a second is dropped before the span is built.
-                            TimeSpan span = TimeSpan.FromSeconds((double)(timeTaken / ((long)0x989680L)));
+                            // Same ticks-to-seconds conversion as the music path.
+                            TimeSpan span = TimeSpan.FromSeconds((double)timeTaken / 0x989680L);
                             TWriter.TimeTaken = string.Format("{0:D2}h:{1:D2}m:{2:D2}s:{3:D3}ms", new object[] { span.Hours, span.Minutes, span.Seconds, span.Milliseconds });
                             TWriter.FileScanMode = "File Search";
                             TWriter.Save();

@@ -552,6 +552,8 @@ namespace DuplicateFinder {
             lvFiles.IsEnabled = false;
             var filteredPathList = control.LstFileteredLocations;
             var isRetain = control.IsRetain;
+            // The rows are read here on the UI thread; the worker only works on this copy.
+            var items = lvFiles.Items.Cast<DuplicateFilesList>().ToList();
             DuplicateFilesList originalItem = null;
             try {
                 using (BackgroundWorker worker = new BackgroundWorker()) {
@@ -559,7 +561,7 @@ namespace DuplicateFinder {
                         this.ShowProgress();
                         var isNeglect = false;
                         var trackers = 0;
-                        foreach (DuplicateFilesList item in lvFiles.Items) {
+                        foreach (DuplicateFilesList item in items) {
                             trackers++;
                             // A group header's ActionDone flag decides whether all file rows after
                             // it, up to the next header, are skipped; this relies on each header
@@ -586,10 +588,10 @@ namespace DuplicateFinder {
                             // none of its file rows is left unchecked, its first file row is
                             // unchecked so every group keeps at least one file.
                             if (originalItem != null && originalItem.GrpNumber != item.GrpNumber) {
-                                var allUnselected = ((IEnumerable)lvFiles.Items).Cast<DuplicateFilesList>()
+                                var allUnselected = items
                                     .Any(j => j.GrpNumber == originalItem.GrpNumber && !j.IsGroup && j.Checked == false);
                                 if (!allUnselected) {
-                                    var FirstItem = ((IEnumerable)lvFiles.Items).Cast<DuplicateFilesList>()
+                                    var FirstItem = items
                                             .FirstOrDefault(j => j.GrpNumber == originalItem.GrpNumber && !j.IsGroup);
                                     FirstItem.Checked = false;
                                 }
@@ -598,11 +600,11 @@ namespace DuplicateFinder {
                                 originalItem = item;
                             }
 
-                            if (trackers == lvFiles.Items.Count) {
-                                var allUnselected = ((IEnumerable)lvFiles.Items).Cast<DuplicateFilesList>()
+                            if (trackers == items.Count) {
+                                var allUnselected = items
                                     .Any(j => j.GrpNumber == originalItem.GrpNumber && !j.IsGroup && j.Checked == false);
                                 if (!allUnselected) {
-                                    var FirstItem = ((IEnumerable)lvFiles.Items).Cast<DuplicateFilesList>()
+                                    var FirstItem = items
                                             .FirstOrDefault(j => j.GrpNumber == originalItem.GrpNumber && !j.IsGroup);
                                     FirstItem.Checked = false;
                                 }

@@ -85,8 +85,9 @@ namespace DuplicateFinder
             int files_success = 0;
             int files_failed = 0;
             // Only checked file rows are moved. Group header rows are never moved, and files that
-            // have already disappeared are skipped without counting as failures.
-            foreach (DuplicateFilesList item in lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.IsGroup == false && j.Checked == true))
+            // have already disappeared are skipped without counting as failures. This runs on the
+            // worker, so the rows are read on the UI thread.
+            foreach (DuplicateFilesList item in Dispatcher.Invoke(() => lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.IsGroup == false && j.Checked == true).ToList()))
             {
                 if (File.Exists(item.FilePath))
                 {
@@ -174,6 +175,7 @@ namespace DuplicateFinder
             // selected groups is at most TRAIL_LIMIT_IN_GROUP.
             if (AppManager.IsAppLocalRegistered() || AppManager.IsAppRegistered() || (AppManager.IsTrail() && (ZipSize <= this.TRAIL_LIMIT_IN_GROUP))) //wi6_1150
             {
+                string message = "Operation performed successfully";
                 ShowProgress();
                 foreach (DuplicateFilesList item in lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.IsGroup == false && j.Checked == true))
                 {
@@ -199,11 +201,15 @@ namespace DuplicateFinder
 
                         MarkActionDone();
                     }
+                    else
+                    {
+                        message = "The files could not be moved to the Recycle Bin.";
+                    }
                 }
                 HideProgress();
                 SetFormActive(); //wi6_1180
 
-                CustomMessageBox.Show("Operation performed successfully", "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                CustomMessageBox.Show(message, "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
             else
             {
@@ -250,19 +256,18 @@ namespace DuplicateFinder
             Thread.Sleep(500); //wi6_1735
             int files_success = 0;
             int files_failed = 0;
-            foreach (DuplicateFilesList item in lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.IsGroup == false && j.Checked == true))
+            foreach (DuplicateFilesList item in Dispatcher.Invoke(() => lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.IsGroup == false && j.Checked == true).ToList()))
             {
                 if (File.Exists(item.FilePath))
                 {
-                    // This total adds up every selected file that exists, including ones whose
-                    // delete then fails.
-                    OriginalSize += (ulong)item.SizeLong;
                     try
                     {
                         // Clearing the attributes first lets read-only files be deleted, since
                         // File.Delete throws for them.
                         File.SetAttributes(item.FilePath, FileAttributes.Normal); //wi6_822
                         File.Delete(item.FilePath);
+                        // Only files that were deleted count toward the freed size.
+                        OriginalSize += (ulong)item.SizeLong;
                         item.ActionDone = true;
                         lstCollection.First(c => c.IsGroup && c.GrpNumber == item.GrpNumber).ActionDone = true;
                         item.Checked = false;
@@ -316,33 +321,35 @@ namespace DuplicateFinder
                         File.Create(filePath).Dispose();
                     }
 
-                    TextWriter tw = new StreamWriter(filePath);
-                    foreach (DuplicateFilesList item in lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.IsGroup == false && j.Checked == true))
+                    using (TextWriter tw = new StreamWriter(filePath))
                     {
-                        string rndstring = Guid.NewGuid().ToString();
-                        string destinationPath = System.IO.Path.Combine(dataFolder + "\\BackUp", System.IO.Path.GetFileName(item.FilePath) + "_" + rndstring);
+                        foreach (DuplicateFilesList item in Dispatcher.Invoke(() => lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.IsGroup == false && j.Checked == true).ToList()))
+                        {
+                            string rndstring = Guid.NewGuid().ToString();
+                            string destinationPath = System.IO.Path.Combine(dataFolder + "\\BackUp", System.IO.Path.GetFileName(item.FilePath) + "_" + rndstring);
 
-                        OriginalSize += (ulong)item.SizeLong;
-                        // Each entry is named after the file plus "_" and a new GUID, so two
-                        // copies with the same name from different folders never collide inside
-                        // the zip. For example, two "a.txt" files become "a.txt_<guid1>" and
-                        // "a.txt_<guid2>".
-                        zip.AddFile(item.FilePath).FileName = System.IO.Path.GetFileName(item.FilePath) + "_" + rndstring;
-                        // Each log line has the form "original path||backup path", and the restore
-                        // step depends on that separator. The backup path uses the same GUID
-                        // suffix as the zip entry, which links the two.
-                        tw.WriteLine(item.FilePath + "||" + destinationPath);
+                            OriginalSize += (ulong)item.SizeLong;
+                            // Each entry is named after the file plus "_" and a new GUID, so two
+                            // copies with the same name from different folders never collide inside
+                            // the zip. For example, two "a.txt" files become "a.txt_<guid1>" and
+                            // "a.txt_<guid2>".
+                            zip.AddFile(item.FilePath).FileName = System.IO.Path.GetFileName(item.FilePath) + "_" + rndstring;
+                            // Each log line has the form "original path||backup path", and the restore
+                            // step depends on that separator. The backup path uses the same GUID
+                            // suffix as the zip entry, which links the two.
+                            tw.WriteLine(item.FilePath + "||" + destinationPath);
+                        }
                     }
-                    tw.Close();
                     zip.CompressionLevel = CompressionLevel.BestCompression;
                     // Zip64 is used only when the size or entry count needs it, so archives over 4
                     // GB or with more than 65535 entries can still be saved.
                     zip.UseZip64WhenSaving = Zip64Option.AsNecessary;
                 }
-                finally
+                catch
                 {
-                    if (zip != null)
-                        zip.Dispose();
+                    // The zip stays open for the save below and is disposed here only on failure.
+                    zip.Dispose();
+                    throw;
                 }
 
 
@@ -367,25 +374,25 @@ namespace DuplicateFinder
                         file = new FileStream(filePath, FileMode.Append, System.IO.FileAccess.Write);
                     }
 
-                    TextWriter tw = new StreamWriter(file);
-                    foreach (DuplicateFilesList item in lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.IsGroup == false && j.Checked == true))
+                    // Closing the writer closes the file stream with it.
+                    using (TextWriter tw = new StreamWriter(file))
                     {
-                        string rndstring = Guid.NewGuid().ToString();
-                        string destinationPath = System.IO.Path.Combine(dataFolder + "\\BackUp", System.IO.Path.GetFileName(item.FilePath) + "_" + rndstring);
+                        foreach (DuplicateFilesList item in Dispatcher.Invoke(() => lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.IsGroup == false && j.Checked == true).ToList()))
+                        {
+                            string rndstring = Guid.NewGuid().ToString();
+                            string destinationPath = System.IO.Path.Combine(dataFolder + "\\BackUp", System.IO.Path.GetFileName(item.FilePath) + "_" + rndstring);
 
-                        OriginalSize += (ulong)item.SizeLong;
-                        zip.AddFile(item.FilePath).FileName = System.IO.Path.GetFileName(item.FilePath) + "_" + rndstring;
-                        tw.WriteLine(item.FilePath + "||" + destinationPath);
+                            OriginalSize += (ulong)item.SizeLong;
+                            zip.AddFile(item.FilePath).FileName = System.IO.Path.GetFileName(item.FilePath) + "_" + rndstring;
+                            tw.WriteLine(item.FilePath + "||" + destinationPath);
+                        }
                     }
-                    tw.Close();
-                    file.Close();
-                    file.Dispose();
                     zip.CompressionLevel = CompressionLevel.BestCompression;
                 }
-                finally
+                catch
                 {
-                    if (zip != null)
-                        zip.Dispose();
+                    zip.Dispose();
+                    throw;
                 }
 
             }
@@ -419,6 +426,7 @@ namespace DuplicateFinder
                     IsBackUPSuccess = false;
                 }
             }
+            zip.Dispose();
 
             if (IsBackUPSuccess)
             {

@@ -52,6 +52,7 @@ namespace DuplicateFinder
                             // failure stay removed, and the summary labels keep their old values.
                             if (c.Error != null)
                             {
+                                HideProgress();
                                 SetFormActive();
                                 CustomMessageBox.Show(c.Error.Message, "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Hand);
                                 return;
@@ -206,7 +207,8 @@ namespace DuplicateFinder
                                 catch (Exception)
                                 {
                                     // If the file cannot be opened or decoded, the image control
-                                    // is not updated and keeps whatever it showed before.
+                                    // is cleared so no earlier picture shows under this name.
+                                    perviewImageType.Source = null;
                                     return;
                                 }
                                 finally
@@ -427,6 +429,7 @@ namespace DuplicateFinder
             chkAlbum.IsChecked = Settings.Default.IncludeAlbumTag;
             chkTrack.IsChecked = Settings.Default.IncludeTrackTag;
             chkDuration.IsChecked = Settings.Default.IncludeDurationTag;
+            chkBitRate.IsChecked = Settings.Default.IncludeBitRateTag;
             chkContent.IsChecked = Settings.Default.IncludeContentTag;
         }
 
@@ -553,11 +556,14 @@ namespace DuplicateFinder
             BitmapImage bitmapImage = new BitmapImage();
             try
             {
-                HttpWebResponse httpWebResponse = (HttpWebRequest.Create(link) as HttpWebRequest).GetResponse() as HttpWebResponse;
-                bitmapImage.BeginInit();
-                bitmapImage.StreamSource = httpWebResponse.GetResponseStream();
-                bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
-                bitmapImage.EndInit();
+                // OnLoad reads the whole stream in EndInit, so the response can be closed after it.
+                using (HttpWebResponse httpWebResponse = (HttpWebRequest.Create(link) as HttpWebRequest).GetResponse() as HttpWebResponse)
+                {
+                    bitmapImage.BeginInit();
+                    bitmapImage.StreamSource = httpWebResponse.GetResponseStream();
+                    bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+                    bitmapImage.EndInit();
+                }
                 pImage.Source = bitmapImage;
                 // While the bitmap is still downloading, the caption reads "loading....". It
                 // becomes the name when the download completes. If the download fails, the caption

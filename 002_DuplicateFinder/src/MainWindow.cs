@@ -190,6 +190,13 @@ namespace DuplicateFinder
 
 		public MainWindow(AppStatus appStatus)
 		{
+			// Removes the start argument from the application resources once the window is
+			// initialized, so it is not handled a second time. InitializeComponent raises
+			// Initialized, so the handler is added before it.
+			this.Initialized += delegate
+			{
+				Application.Current.Resources.Remove(WpfSingleInstance.StartArgKey);
+			};
 		    this.InitializeComponent();
 			Uri uri = null;
 			if (Functions.IsWindowsXP() || Functions.IsWindowsVista())
@@ -250,12 +257,6 @@ namespace DuplicateFinder
 				{
 					WindowState = WindowState.Normal;
 				}
-			};
-			// Removes the start argument from the application resources once the window is
-			// initialized, so it is not handled a second time.
-			this.Initialized += delegate
-			{
-				Application.Current.Resources.Remove(WpfSingleInstance.StartArgKey);
 			};
 			// Online verification runs on a background thread only for a copy that is locally
 			// registered but not registered, and only when a connection is available.
@@ -338,6 +339,10 @@ namespace DuplicateFinder
 		/// </summary>
 		public MainWindow(AppStatus appStatus, string folderpath)
 		{
+			this.Initialized += delegate
+			{
+				Application.Current.Resources.Remove(WpfSingleInstance.StartArgKey);
+			};
 		    this.InitializeComponent();
 			Uri icon = null;
 			if (Functions.IsWindowsXP() || Functions.IsWindowsVista())
@@ -355,10 +360,6 @@ namespace DuplicateFinder
 			// earlier is kept.
 			ProcessArg += delegate
 			{
-			};
-			this.Initialized += delegate
-			{
-				Application.Current.Resources.Remove(WpfSingleInstance.StartArgKey);
 			};
 			win.Loaded += win_Loaded;
 			win.SourceInitialized += win_SourceInitialized;

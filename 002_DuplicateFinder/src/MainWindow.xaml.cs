@@ -131,10 +131,9 @@ namespace DuplicateFinder
                     txtActionAttr.Text = "Moved Path";
 
                 }
-                // Only a permanent delete always refreshes the deleted count and size; for other
-                // actions the fields are reset only when the count is null, so a move to bin sets
-                // them above and any other action keeps the earlier values.
-                if (Tran.ActionPerformed == "PERMNANTDELETE")
+                // A record with a deleted count shows its own count and size; any other record
+                // shows "N/A", so no earlier record's values stay on screen.
+                if (Tran.ActionPerformed == "PERMNANTDELETE" || Tran.deletedFilesCount != null)
                 {
                     txtDeletedfilesCount.Text = Tran.deletedFilesCount == "0" ? "N/A" : Tran.deletedFilesCount;
                     txtDeletedfilesSize.Text = Tran.deletedFilesSize == "0" ? "N/A" : Tran.deletedFilesSize;
@@ -217,7 +216,14 @@ namespace DuplicateFinder
                 string Directory = System.IO.Path.Combine(Functions.APPDATAPATH, TransactionName);
                 if (System.IO.Directory.Exists(Directory))
                 {
-                    System.IO.Directory.Delete(Directory, true);
+                    try
+                    {
+                        System.IO.Directory.Delete(Directory, true);
+                    }
+                    catch (Exception ex)
+                    {
+                        CustomMessageBox.Show(ex.Message, "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    }
                     LoadHistory();
                 }
             }
@@ -718,9 +724,9 @@ namespace DuplicateFinder
             DriveScanner.IgnoreZeroBytes = AppSettings.Settings.Default.IgnoreZeroBytes;
 
             _finder.HashAlgo = GetHashAlgoFromSettings();
-            // Music mode always filters by extension and adds the music list without clearing it
-            // first, so entries from earlier scans accumulate.
+            // Music mode always filters by extension and scans only the music list.
             _finder.FileEnumerator.IncludeByFileExtension = true;
+            _finder.FileEnumerator.IncludedExtensions.Clear();
             foreach (string musicExtn in AppSettings.Settings.Default.extMusic.ToUpper().Split(';')) { _finder.FileEnumerator.IncludedExtensions.Add(musicExtn); }
 
             if (DriveScanner.IgnoreTempFiles)

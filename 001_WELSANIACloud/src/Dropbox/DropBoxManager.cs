@@ -117,7 +117,7 @@ namespace WELSANIA.Cloud.Dropbox
                         throw new Exception("AuthenticationURL is not generated !");
                     }
 
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
                         AskForPermissions();
                     }));
@@ -243,7 +243,7 @@ namespace WELSANIA.Cloud.Dropbox
                             {
                                 Name = data.Name,
                                 Id = data.AsFile.Id,
-                                Extension = data.Name.Split('.').Last(),
+                                Extension = System.IO.Path.GetExtension(data.Name).TrimStart('.'),
                                 Hash = data.AsFile.ContentHash,
                                 Size = (long)data.AsFile.Size,
                                 Path = data.AsFile.PathLower,
@@ -420,7 +420,7 @@ namespace WELSANIA.Cloud.Dropbox
                 var list = _dbClient.Files.ListFolderAsync(path, false, false, false, false, true).Result;
                 return true;
             }
-            catch (Exception) { return false; }
+            catch (AggregateException ex) when ((ex.InnerException as ApiException<ListFolderError>)?.ErrorResponse.AsPath?.Value.IsNotFound == true) { return false; }
         }
 
         /// <summary>
@@ -442,12 +442,12 @@ namespace WELSANIA.Cloud.Dropbox
                 }
                 if (isTrash)
                 {
-                    _dbClient.Files.DeleteV2Async(path);
+                    _dbClient.Files.DeleteV2Async(path).Wait();
                     result.Success = true; ;
                 }
                 else
                 {
-                    _dbClient.Files.PermanentlyDeleteAsync(path);
+                    _dbClient.Files.PermanentlyDeleteAsync(path).Wait();
                     result.Success = true;
                 }
             }
@@ -493,7 +493,8 @@ namespace WELSANIA.Cloud.Dropbox
             try
             {
                 var task = _dbClient.Files.DownloadAsync(dropboxFolderPath + "/" + dropboxFileName);
-                using (var contentStream = task.Result.GetContentAsStreamAsync().Result)
+                using (var response = task.Result)
+                using (var contentStream = response.GetContentAsStreamAsync().Result)
                 using (var targetStream = System.IO.File.Create(System.IO.Path.Combine(downloadFolderPath, downloadFileName)))
                 {
                     contentStream.CopyTo(targetStream);

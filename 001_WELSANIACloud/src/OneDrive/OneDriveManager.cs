@@ -126,7 +126,17 @@ namespace WELSANIA.Cloud.OneDrive
                     // key Save uses.
                     RefreshToken = Aes256BitEncryption.GetInstance.DecryptText(data["RefreshToken"], SecurityKey);
 
-                    await this.OneDriveApi.AuthenticateUsingRefreshToken(RefreshToken);
+                    try
+                    {
+                        await this.OneDriveApi.AuthenticateUsingRefreshToken(RefreshToken);
+                    }
+                    catch (Exception)
+                    {
+                        // An expired or revoked refresh token: forget it and sign in interactively.
+                        DriveAuthStore.Delete("One Drive", path);
+                        AskForPermissions();
+                        return;
+                    }
 
                     if (OneDriveApi.AccessToken != null)
                     {
@@ -187,7 +197,7 @@ namespace WELSANIA.Cloud.OneDrive
                             {
                                 Name = item.Name,
                                 Id = item.Id,
-                                Extension = item.Name.Split('.').Last(),
+                                Extension = Path.GetExtension(item.Name).TrimStart('.'),
                                 Hash = item.File.Hashes.Sha1,
                                 Size = item.Size,
                                 Path = item.ParentReference.Path + "/" + item.Name,
@@ -261,7 +271,7 @@ namespace WELSANIA.Cloud.OneDrive
                             {
                                 Name = item.Name,
                                 Id = item.Id,
-                                Extension = item.Name.Split('.').Last(),
+                                Extension = Path.GetExtension(item.Name).TrimStart('.'),
                                 Hash = item.File.Hashes.Sha1,
                                 Size = item.Size,
                                 Path = item.ParentReference.Path + "/" + item.Name,
@@ -277,17 +287,20 @@ namespace WELSANIA.Cloud.OneDrive
                         }
                         if (item.Folder != null)
                         {
-                            // Recurses into the subfolder. fileCount is passed by value, so the
-                            // counts reported inside the subtree keep rising, but this loop's
-                            // count does not include that subtree's files. A sibling that comes
-                            // after the subtree restarts from this level's own count.
+                            // Recurses into the subfolder. Its files are then added to this
+                            // level's count, so a sibling that comes after continues from there.
                             var driveResponse = GetFilesList(item.Id, fileCount);
-                            // A subtree that was stopped or failed returns Success false, and its
-                            // files are dropped without ending this level. The stop flag has
-                            // already been cleared by then, so sibling folders keep being listed.
+                            // A stopped subtree comes back failed with no Message and has already
+                            // cleared the flag and raised HasStopped, so this level stops too. A
+                            // failed subtree's files are dropped without ending this level.
+                            if (!driveResponse.Success && driveResponse.Message == null)
+                            {
+                                return driveResponse;
+                            }
                             if (driveResponse.Success && driveResponse.Data != null)
                             {
                                 files.AddRange((List<DriveFile>)driveResponse.Data);
+                                fileCount += ((List<DriveFile>)driveResponse.Data).Count;
                             }
                         }
                     }
@@ -315,7 +328,7 @@ namespace WELSANIA.Cloud.OneDrive
             var list = new List<DriveFolder>();
             try
             {
-                var result = OneDriveApi.GetAllDriveRootChildren().GetAwaiter().GetResult();
+                var result = Task.Run(() => OneDriveApi.GetAllDriveRootChildren()).GetAwaiter().GetResult();
                 if (result != null && result.Any())
                 {
                     foreach (var item in result.Where(c => c.Deleted == null && c.Folder != null))
@@ -323,7 +336,9 @@ namespace WELSANIA.Cloud.OneDrive
                         var folder = new DriveFolder { Name = item.Name, IsChecked = false, FolderId = item.Id };
                         if (item.Folder.ChildCount > 0)
                         {
-                            var children = GetFoldersList(item.Id).GetAwaiter().GetResult();
+                            // Run on the thread pool so the awaits inside do not wait for the
+                            // UI thread that this call blocks.
+                            var children = Task.Run(() => GetFoldersList(item.Id)).GetAwaiter().GetResult();
                             if (children.Any())
                             {
                                 folder.Children = new List<DriveFolder>();
@@ -339,7 +354,7 @@ namespace WELSANIA.Cloud.OneDrive
             }
             catch (Exception)
             {
-                return list;
+                throw;
             }
         }
 
@@ -388,7 +403,7 @@ namespace WELSANIA.Cloud.OneDrive
             }
             catch (Exception)
             {
-                return folders;
+                throw;
             }
         }
 

@@ -327,7 +327,7 @@ namespace DuplicateFinder.Core
                             ThumbnailLink = f.ThumbnailLink,
                             Tag = f,
                             CreatedDate = f.CreatedDate,
-                            ModifiedDate = f.CreatedDate
+                            ModifiedDate = f.ModifiedDate
                         };
                         result.Add(googleFile);
                     }
@@ -419,7 +419,7 @@ namespace DuplicateFinder.Core
                             ThumbnailLink = f.ThumbnailLink,
                             Tag = f,
                             CreatedDate = f.CreatedDate,
-                            ModifiedDate = f.CreatedDate
+                            ModifiedDate = f.ModifiedDate
                         };
                         result.Add(googleFile);
                     }
@@ -444,6 +444,8 @@ namespace DuplicateFinder.Core
 
             if (result.Count > 0)
             {
+                // This level's own files join the running total before its subfolders are listed.
+                fileCount = fileCount + result.Count(v => v.MimeType != "application/vnd.google-apps.folder");
                 // The loop runs over a ToList copy of the folders. That allows result to grow and
                 // shrink inside the loop without breaking enumeration.
                 foreach (var file in (from v in result
@@ -452,8 +454,8 @@ namespace DuplicateFinder.Core
                 {
                     // Stop is checked before each subfolder so a deep tree can be abandoned
                     // between folders. A Stop seen inside a nested call has already cleared the
-                    // flag and raised HasStopped there. This level then sees only the nested
-                    // call's failed response and carries on with the next folder.
+                    // flag and raised HasStopped there, and comes back failed with no Message, so
+                    // this level stops too.
                     if (_stopped)
                     {
                         _stopped = false;
@@ -468,19 +470,22 @@ namespace DuplicateFinder.Core
                     file.Path = folderName + "\\" + file.Name;
                     prg.SetProgressProcessCount(fileCount.ToString(), file.Name);
                     var res = ListFiles(file.Id, file.Path, false, prg, fileCount);
+                    if (!res.Success && res.Message == null)
+                    {
+                        return res;
+                    }
                     if (res.Success)
                     {
                         if (res.Data != null)
                         {
                             result.AddRange((List<DriveFile>)res.Data);
+                            // Only the subfolder's files are added to the running total.
+                            fileCount = fileCount + ((List<DriveFile>)res.Data).Count;
                         }
                     }
                     // The folder entry itself is removed so only files remain. Children were
                     // appended to result just above.
                     result.Remove(result.FirstOrDefault(v => v.Id == file.Id));
-                    // This adds the current size of result, not just the new files. With fileCount
-                    // 10 and result holding 5 items, the next folder reports 15.
-                    fileCount = fileCount + result.Count;
                 }
 
                 response.Success = true;

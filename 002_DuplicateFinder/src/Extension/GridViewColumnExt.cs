@@ -39,9 +39,12 @@ namespace DuplicateFinder.Extension
             }
             else
             {
-                // Going from Hidden straight to Collapsed runs this branch again and saves 0.
-                // Showing the column afterwards then restores a width of 0.
-                _visibleWidth = Width;
+                // Going from Hidden straight to Collapsed runs this branch again; the width the
+                // column had while shown is kept, not the 0 it has while hidden.
+                if (Width != 0)
+                {
+                    _visibleWidth = Width;
+                }
                 Width = 0;
             }
         }

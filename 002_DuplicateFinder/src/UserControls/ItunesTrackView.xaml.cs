@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
@@ -46,10 +47,11 @@ namespace DuplicateFinder.UserControls
 
         /// <summary>
         /// Each Loaded event starts a fresh scan with a new worker, so reloading the control
-        /// rescans the library.
+        /// rescans the library into an emptied list.
         /// </summary>
         private void UserControl_Loaded_1(object sender, RoutedEventArgs e)
         {
+            lstDeadTracks.Clear();
             lblStatus.Content = "Connecting with iTunes....";
             MainWorker = new BackgroundWorker();
             MainWorker.DoWork += MainWorker_DoWork;
@@ -67,72 +69,84 @@ namespace DuplicateFinder.UserControls
         }
 
         /// <summary>
-        /// Runs whether the scan succeeded or threw, so Remove is enabled even after a failed scan.
+        /// Runs whether the scan succeeded or threw; a failed scan shows its error and leaves
+        /// Remove disabled.
         /// </summary>
         private void MainWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            lblStatus.Content = lstDeadTracks.Count.ToString() + " dead tracks found";
-            btnRemove.IsEnabled = true;
+            lblStatus.Content = e.Error != null ? e.Error.Message : lstDeadTracks.Count.ToString() + " dead tracks found";
+            btnRemove.IsEnabled = e.Error == null;
             btnCancelRestore.IsEnabled = true;
         }
 
         private void FindDeadTracks(iTunesApp iTunes)
         {
-            IITTrackCollection tracks = iTunes.LibraryPlaylist.Tracks;
-            int counter = tracks.Count;
-            // iTunes track collections are 1-based, so the loop runs from Count down to 1 and
-            // index 0 is never read.
-            for (int index = counter; index > 0; index--)
+            try
             {
-                IITTrack iTrack = tracks[index];
-                if (iTrack.Kind == ITTrackKind.ITTrackKindFile)
+                IITTrackCollection tracks = iTunes.LibraryPlaylist.Tracks;
+                int counter = tracks.Count;
+                // iTunes track collections are 1-based, so the loop runs from Count down to 1 and
+                // index 0 is never read.
+                for (int index = counter; index > 0; index--)
                 {
-                    IITFileOrCDTrack fileTrack = (IITFileOrCDTrack)iTrack;
+                    IITTrack iTrack = tracks[index];
+                    if (iTrack.Kind == ITTrackKind.ITTrackKindFile)
+                    {
+                        IITFileOrCDTrack fileTrack = (IITFileOrCDTrack)iTrack;
 
-                    // A track with no location counts as dead without touching the file system;
-                    // File.Exists would return false for it anyway.
-                    if (fileTrack.Location == string.Empty)
-                    {
-                        // Invoke blocks the worker until the UI thread has added the track,
-                        // keeping the list in scan order.
-                        Application.Current.Dispatcher.Invoke(new Action(() =>
+                        // A track with no location counts as dead without touching the file system;
+                        // File.Exists would return false for it anyway.
+                        if (fileTrack.Location == string.Empty)
                         {
-                            lstDeadTracks.Add(fileTrack);
-                        }));
-                    }
-                    else
-                    {
-                        if (!File.Exists(fileTrack.Location))
-                        {
+                            // Invoke blocks the worker until the UI thread has added the track,
+                            // keeping the list in scan order.
                             Application.Current.Dispatcher.Invoke(new Action(() =>
                             {
                                 lstDeadTracks.Add(fileTrack);
                             }));
                         }
+                        else
+                        {
+                            if (!File.Exists(fileTrack.Location))
+                            {
+                                Application.Current.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    lstDeadTracks.Add(fileTrack);
+                                }));
+                            }
+                        }
                     }
                 }
             }
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(iTunes);
+            finally
+            {
+                // The stand-in host that this build uses is no COM object and has nothing to release.
+                if (System.Runtime.InteropServices.Marshal.IsComObject(iTunes))
+                {
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(iTunes);
+                }
+            }
         }
 
         /// <summary>
-        /// Deletes every listed track from the library, then clears the list; if any Delete throws,
-        /// the remaining tracks stay listed and the status is not updated.
+        /// Deletes every listed track from the library, taking each off the list; if any Delete
+        /// throws, the user is shown the error and the tracks not yet deleted stay listed.
         /// </summary>
         private void btnRemove_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                foreach (IITFileOrCDTrack fileTrack in lstDeadTracks)
+                foreach (IITFileOrCDTrack fileTrack in new List<IITFileOrCDTrack>(lstDeadTracks))
                 {
                     fileTrack.Delete();
+                    lstDeadTracks.Remove(fileTrack);
                 }
                 lstDeadTracks.Clear();
                 lblStatus.Content = "All dead tracks deleted";
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                CustomMessageBox.Show(ex.Message, "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -198,9 +198,8 @@ namespace DuplicateFinder.UserControls
             // IsChecked.Value throws if the check box is ever in the indeterminate (null) state.
             // The skip options below use GetValueOrDefault, which turns null into false.
             DuplicateFinder.AppSettings.Settings.Default.AddInContextMenu = chkAllowMenu.IsChecked.Value;
-            // Any exception from adding or removing the Explorer context menu entry is swallowed.
-            // AddInContextMenu was already set above, so the saved flag can differ from what is
-            // actually registered.
+            // If adding or removing the Explorer context menu entry fails, the saved flag goes back
+            // to the state the entry still has and the user is told.
             try
             {
                 if (chkAllowMenu.IsChecked.Value)
@@ -212,15 +211,15 @@ namespace DuplicateFinder.UserControls
                     FolderShellExtension.RemoveOption_ContextMenu();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                DuplicateFinder.AppSettings.Settings.Default.AddInContextMenu = !chkAllowMenu.IsChecked.Value;
+                CustomMessageBox.Show(ex.Message, "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Error);
             }          
             DuplicateFinder.AppSettings.Settings.Default.IsBackUpEnable = ChkEnableBackUp.IsChecked.Value;
             DuplicateFinder.AppSettings.Settings.Default.BackUpPath = txtBackUpPath.Text.Trim();
-            // SelectedValue is dereferenced with no null check, so saving while no language is
-            // selected throws here.
-            DuplicateFinder.AppSettings.Settings.Default.Language = cblanguage.SelectedValue.ToString();
+            // With no language selected, the stored language is kept.
+            DuplicateFinder.AppSettings.Settings.Default.Language = cblanguage.SelectedValue?.ToString() ?? DuplicateFinder.AppSettings.Settings.Default.Language;
         }
         void SetFileNFolderOption()
         {
@@ -288,7 +287,7 @@ namespace DuplicateFinder.UserControls
             // removing item 0 it stays on the new first item, otherwise it moves up one, for
             // example from 3 to 2.
             int index = lstExclduePath.SelectedIndex;
-            if (lstExclduePath.Items.Count >= 1)
+            if (lstExclduePath.Items.Count >= 1 && index >= 0)
             {
                 lstExclduePath.Items.RemoveAt(lstExclduePath.SelectedIndex);
 
