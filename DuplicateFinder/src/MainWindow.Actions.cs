@@ -35,7 +35,7 @@ namespace DuplicateFinder
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class MainWindow : Window, IComponentConnector
+    public partial class MainWindow : Window
     {
         //<-----------------------Over All functions--------------->
 
@@ -47,7 +47,7 @@ namespace DuplicateFinder
                 {
                     // This finds the header row of the checked item's group so the whole group can
                     // be marked as handled.
-                    DuplicateFilesList group = ((IEnumerable<DuplicateFilesList>)lvFiles.Items.Cast<DuplicateFilesList>()).Where(c => c.IsGroup && c.GrpNumber == item.GrpNumber).FirstOrDefault();
+                    DuplicateFilesList group = lvFiles.Items.Cast<DuplicateFilesList>().Where(c => c.IsGroup && c.GrpNumber == item.GrpNumber).FirstOrDefault();
                     group.ActionDone = true;
                     item.ActionDone = true; //In UI
                     // Unchecking stops an item from being picked up again by later selection
@@ -69,18 +69,18 @@ namespace DuplicateFinder
 
         //<--------------------------Move Actions and Methods------------------------>
 
-        public MethodResponse PerformMoveToFolderAction(string destination, string id) //wi6_1181
+        public MethodResponse PerformMoveToFolderAction(string destination, string id)
         {
             MethodResponse methodResponse = new MethodResponse();
 
-            List<string> donePath = new List<string>(); //wi6_977
-            List<string> movedPath = new List<string>(); //wi6_977
+            List<string> donePath = new List<string>();
+            List<string> movedPath = new List<string>();
 
             // Updates are queued to the dispatcher at background priority. The short sleep gives
             // the UI thread time to draw the text before the slow file work starts on the worker
             // thread.
-            ShowProgressText("Moving the duplicate files. Please wait."); //wi6_1735
-            Thread.Sleep(500); //wi6_1735
+            ShowProgressText("Moving the duplicate files. Please wait.");
+            Thread.Sleep(500);
 
             int files_success = 0;
             int files_failed = 0;
@@ -117,8 +117,8 @@ namespace DuplicateFinder
 
             // The restore record is written even when some moves fail, but it lists only the files
             // that actually moved.
-            RestoreManager rstrManager = new RestoreManager(id); //wi6_977
-            rstrManager.createXml(DateTime.Now, donePath, movedPath); //wi6_977
+            RestoreManager rstrManager = new RestoreManager(id);
+            rstrManager.createXml(DateTime.Now, donePath, movedPath);
 
             // This reports success even if individual files failed. The per-file counts stay local
             // to this method.
@@ -166,7 +166,7 @@ namespace DuplicateFinder
             }
 
             int ZipSize = 0;
-            List<string> selectedPath = new List<string>(); //wi6_977
+            List<string> selectedPath = new List<string>();
             // This counts distinct groups, not files, because the trial limit is measured in
             // groups. For example, 5 checked files spread over 2 groups count as 2.
             ZipSize = lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.IsGroup == false && j.Checked == true).GroupBy(x => x.GrpNumber).Count();
@@ -207,7 +207,7 @@ namespace DuplicateFinder
                     }
                 }
                 HideProgress();
-                SetFormActive(); //wi6_1180
+                SetFormActive();
 
                 CustomMessageBox.Show(message, "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
@@ -230,30 +230,30 @@ namespace DuplicateFinder
 
         public MethodResponse PerformPermanantDeleteAction(bool IsBackUpEnable)
         {
-            MethodResponse methodResponse = new MethodResponse(); //wi6_977
-            ulong OriginalSize = 0; //wi6_891
+            MethodResponse methodResponse = new MethodResponse();
+            ulong OriginalSize = 0;
 
-            ShowProgressText("Preparing for deletion. Please wait."); //wi6_1735
-            Thread.Sleep(500); //wi6_1735
+            ShowProgressText("Preparing for deletion. Please wait.");
+            Thread.Sleep(500);
 
-            if (IsBackUpEnable) //wi6_1735
+            if (IsBackUpEnable)
             {
-                ShowProgressText("Backing up data. Please wait."); //wi6_1735
-                Thread.Sleep(500); //wi6_1735
+                ShowProgressText("Backing up data. Please wait.");
+                Thread.Sleep(500);
 
                 // If the backup fails, the method returns before anything is deleted, so no file
                 // is removed without its backup.
                 if (BackUpFilesBeforeDelete(ActionSet.PERMNANTDELETE) == false)
                 {
                     methodResponse.IsSuccess = false;
-                    methodResponse.Message = "Low disk space for backup. Please free up some space or change the backup path from Settings"; //wi6_977_1
-                    return methodResponse; //wi6_977
+                    methodResponse.Message = "Low disk space for backup. Please free up some space or change the backup path from Settings";
+                    return methodResponse;
                 }
 
             }
 
-            ShowProgressText("Deleting duplicate data. Please wait."); //wi6_1735
-            Thread.Sleep(500); //wi6_1735
+            ShowProgressText("Deleting duplicate data. Please wait.");
+            Thread.Sleep(500);
             int files_success = 0;
             int files_failed = 0;
             foreach (DuplicateFilesList item in Dispatcher.Invoke(() => lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.IsGroup == false && j.Checked == true).ToList()))
@@ -264,7 +264,7 @@ namespace DuplicateFinder
                     {
                         // Clearing the attributes first lets read-only files be deleted, since
                         // File.Delete throws for them.
-                        File.SetAttributes(item.FilePath, FileAttributes.Normal); //wi6_822
+                        File.SetAttributes(item.FilePath, FileAttributes.Normal);
                         File.Delete(item.FilePath);
                         // Only files that were deleted count toward the freed size.
                         OriginalSize += (ulong)item.SizeLong;
@@ -286,8 +286,8 @@ namespace DuplicateFinder
             TWriter.deletedFilesSize = Misc.GetFormatedSize(Convert.ToDecimal(OriginalSize), 3, true);
             TWriter.Save();
 
-            methodResponse.IsSuccess = true; //wi6_977
-            return methodResponse; //wi6_977
+            methodResponse.IsSuccess = true;
+            return methodResponse;
         }
 
         /// <summary>
@@ -471,7 +471,7 @@ namespace DuplicateFinder
             actionWizard.ProcessActionEventHandler += new RoutedEventHandler(this.wizard_ProcessActionEventHandler);
             actionWizard.MoveToBinEventHandler += new RoutedEventHandler(this.wizard_MoveToBinEventHandler);
 
-            this.pnlModelContent.Children.Add((UIElement)actionWizard);
+            this.pnlModelContent.Children.Add(actionWizard);
             modalPresenter.ShowModalContent();
         }
 
@@ -510,7 +510,7 @@ namespace DuplicateFinder
                 loading = new Loading();
             }
             loading.SetLoadingText("");
-            this.pnlModelContent.Children.Add((UIElement)loading);
+            this.pnlModelContent.Children.Add(loading);
             this.modalPresenter.ShowModalContent();
         }), DispatcherPriority.Background);
         }
@@ -546,7 +546,7 @@ namespace DuplicateFinder
                 loading = new Loading();
             }
             loading.SetLoadingText("");
-            this.pnlModelContent.Children.Add((UIElement)loading);
+            this.pnlModelContent.Children.Add(loading);
             this.modalPresenter.ShowModalContent();
 
         }
@@ -581,7 +581,6 @@ namespace DuplicateFinder
             HandleMemoryLeak();
             this.modalPresenter.HideModalContent();
         }
-        //WI6_6
         private void HandleMemoryLeak()
         {
             if (this.pnlModelContent.Children.Count > 0)
@@ -627,7 +626,7 @@ namespace DuplicateFinder
                         (control as ActionWizard).MoveToBinEventHandler -= new RoutedEventHandler(this.wizard_MoveToBinEventHandler);
                     }
                     //Remove from Memory
-                    this.pnlModelContent.Children.Remove((UIElement)control);
+                    this.pnlModelContent.Children.Remove(control);
                     control = null;
                 }
 
@@ -686,7 +685,7 @@ namespace DuplicateFinder
 
                             if (userChoice == ActionSet.MOVETOFOLDER)
                             {
-                                this.TWriter.ActionPerformed = ActionSet.MOVETOFOLDER.ToString();//wi6_1165_2
+                                this.TWriter.ActionPerformed = ActionSet.MOVETOFOLDER.ToString();
                                 this.TWriter.FileMovePath = foldername;
                                 response = this.PerformMoveToFolderAction(foldername, TWriter.TransactionId);
                             }
@@ -708,7 +707,7 @@ namespace DuplicateFinder
                             if (c.Error != null)
                             {
                                 HideProgress();
-                                SetFormActive(); //wi6_1180
+                                SetFormActive();
                                 CustomMessageBox.Show(c.Error.Message, "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Error);
                             }
                             else
@@ -725,12 +724,12 @@ namespace DuplicateFinder
                                         RegistryHelper.SetRegistryKeyValue("GroupHistory", totalMarkedGrpInLit);
                                     }
 
-                                    SetFormActive(); //wi6_1180
+                                    SetFormActive();
                                     CustomMessageBox.Show("Operation performed successfully", "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                 }
                                 else
                                 {
-                                    SetFormActive(); //wi6_1180
+                                    SetFormActive();
                                     // Failure dialogs show the message set by the action, such as
                                     // the low-disk-space text from a failed backup.
                                     CustomMessageBox.Show(response.Message, "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -764,7 +763,7 @@ namespace DuplicateFinder
             {
                 HandleMemoryLeak();
                 HideProgress();
-                SetFormActive(); //wi6_1180
+                SetFormActive();
                 CustomMessageBox.Show(ex.Message, "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
@@ -840,7 +839,7 @@ namespace DuplicateFinder
                             txtRegKey.IsEnabled = false;
                         }
 
-                        //WI5_6 Get version
+                        //Get version
                         FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
                         txtVersion.Text = versionInfo.FileVersion;
                     }

@@ -25,7 +25,7 @@ namespace DuplicateFinder
         {
             // With no data folder, or one that has no subfolders, there are no scan records, so
             // the method returns without asking the user.
-            if (!Directory.Exists(Functions.APPDATAPATH) || !Directory.GetDirectories(Functions.APPDATAPATH).Any<string>())
+            if (!Directory.Exists(Functions.APPDATAPATH) || !Directory.GetDirectories(Functions.APPDATAPATH).Any())
             {
                 return;
             }
@@ -538,11 +538,11 @@ namespace DuplicateFinder
 
         private void btnRemoveEmptyFolder_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            string text = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\CleanEmptyFolders.exe";
+            string cleanerPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\CleanEmptyFolders.exe";
             // The empty-folder helper is launched only if its executable is present.
-            if (File.Exists(text))
+            if (File.Exists(cleanerPath))
             {
-                LaunchProcess.LaunchFile(text, isQuotedRequired: false);
+                LaunchProcess.LaunchFile(cleanerPath, isQuotedRequired: false);
             }
         }
 

@@ -36,7 +36,7 @@ namespace DuplicateFinder
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class MainWindow : Window
     {
        /// <summary>
        /// Handling event on restoration
@@ -53,14 +53,14 @@ namespace DuplicateFinder
             rv.lvBackupFiles.ItemsSource = rv.lstBackFileCollection;
             try
             {
-                TransactionWriter Object = (TransactionWriter)lvBackUps.SelectedItem;
-                if (Object.ActionPerformed == ActionSet.PERMNANTDELETE.ToString())
+                TransactionWriter transaction = (TransactionWriter)lvBackUps.SelectedItem;
+                if (transaction.ActionPerformed == ActionSet.PERMNANTDELETE.ToString())
                 {
-                    if (!System.IO.File.Exists(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, Object.TransactionId + "\\BackUp.zip")) || !System.IO.File.Exists(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, Object.TransactionId + "\\BackUp.zip")))
+                    if (!System.IO.File.Exists(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\BackUp.zip")) || !System.IO.File.Exists(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\BackUp.zip")))
                     {
                         CustomMessageBox.Show("BackUp files has been deleted from history somehow!", "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Hand); return;
                     }
-                    string textFile = System.IO.Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, Object.TransactionId + "\\BackUplog.txt");
+                    string textFile = System.IO.Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\BackUplog.txt");
                     Dictionary<string, string> lines = new Dictionary<string, string>();
                     if (File.Exists(textFile))
                     {
@@ -74,7 +74,7 @@ namespace DuplicateFinder
                             }
                         }
                     }
-                    using (ZipFile backUpZip = ZipFile.Read(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, Object.TransactionId + "\\BackUp.zip")))
+                    using (ZipFile backUpZip = ZipFile.Read(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\BackUp.zip")))
                     foreach (ZipEntry entry in backUpZip.EntriesSorted)
                     {
                         string key = entry.FileName;
@@ -88,13 +88,13 @@ namespace DuplicateFinder
                         rv.lstBackFileCollection.Add(backfile);
                     }
                 }
-                else if (Object.ActionPerformed == ActionSet.MOVETOFOLDER.ToString())
+                else if (transaction.ActionPerformed == ActionSet.MOVETOFOLDER.ToString())
                 {
-                    if (!System.IO.File.Exists(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, Object.TransactionId + "\\Restore.xml")) || !System.IO.File.Exists(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, Object.TransactionId + "\\Restore.xml")))
+                    if (!System.IO.File.Exists(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\Restore.xml")) || !System.IO.File.Exists(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\Restore.xml")))
                     {
                         CustomMessageBox.Show("Files has been deleted from history somehow!", "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Hand); return;
                     }
-                    string FileWithFullPath = System.IO.Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, Object.TransactionId + "\\Restore.xml");
+                    string FileWithFullPath = System.IO.Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\Restore.xml");
                     List<DuplicateFinder.Model.RestoreData> rlist = new List<DuplicateFinder.Model.RestoreData>();
                     if (File.Exists(FileWithFullPath))
                     {
@@ -115,7 +115,7 @@ namespace DuplicateFinder
                         try
                         {
                             string fileName = System.IO.Path.GetFileName(data.Source);
-                            FileInfo fileinfo = new FileInfo(Object.FileMovePath + "\\" + fileName);
+                            FileInfo fileinfo = new FileInfo(transaction.FileMovePath + "\\" + fileName);
                             BackUpFile backfile = new BackUpFile();
                             backfile.Name = fileinfo.Name;
                             backfile.UniqueName = fileinfo.Name;
@@ -157,8 +157,8 @@ namespace DuplicateFinder
             try
             {
                 CountTotalRestored = rstview.lstBackFileCollection.Where(b => b.Checked).Count();
-                TransactionWriter ObjTwritter = (TransactionWriter)lvBackUps.SelectedItem;
-                if (ObjTwritter.ActionPerformed == ActionSet.MOVETOFOLDER.ToString())
+                TransactionWriter transaction = (TransactionWriter)lvBackUps.SelectedItem;
+                if (transaction.ActionPerformed == ActionSet.MOVETOFOLDER.ToString())
                 {
                     using (BackgroundWorker bwRestore = new BackgroundWorker())
                     {
@@ -203,7 +203,7 @@ namespace DuplicateFinder
                                         string updatekey = DuplicateFinder.Core.RegistryHelper.GetRegistryKeyValue("FreeSpace").ToString();
                                         Int64 converted = Convert.ToInt64(updatekey);
                                         string freesize = (converted - bkf.Length).ToString();
-                                        DuplicateFinder.Core.RegistryHelper.SetRegistryKeyValue("FreeSpace", (Object)freesize);
+                                        DuplicateFinder.Core.RegistryHelper.SetRegistryKeyValue("FreeSpace", freesize);
                                         Dispatcher.Invoke(() => rstview.lstBackFileCollection.Remove(bkf));
                                     }
                                     if (File.Exists(destinationFile))
@@ -225,9 +225,9 @@ namespace DuplicateFinder
                                 HideProgress();
                                 return;
                             }
-                            ObjTwritter.IsRestored = true;
-                            ObjTwritter.RestoreDate = DateTime.Now;
-                            ObjTwritter.Save();
+                            transaction.IsRestored = true;
+                            transaction.RestoreDate = DateTime.Now;
+                            transaction.Save();
                             HideProgress();
                             LoadHistoryDetails();
                             if (failedCount > 0) { CustomMessageBox.Show(failedCount + " file(s) could not be restored.", "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Hand); }
@@ -237,7 +237,7 @@ namespace DuplicateFinder
                 }
                 else
                 {
-                    if (!System.IO.File.Exists(System.IO.Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\BackUp.zip"))) { CustomMessageBox.Show("The Backup file is missing", "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Hand); return; }
+                    if (!System.IO.File.Exists(System.IO.Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\BackUp.zip"))) { CustomMessageBox.Show("The Backup file is missing", "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Hand); return; }
                     using (BackgroundWorker bwRestore = new BackgroundWorker())
                     {
                         var bkFiles = rstview.lstBackFileCollection.Where(b => b.Checked).ToList();
@@ -247,9 +247,9 @@ namespace DuplicateFinder
                             ShowProgress();
 
                             Dictionary<string, string> pathList = new Dictionary<string, string>();
-                            if (File.Exists(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\BackUplog.txt")))
+                            if (File.Exists(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\BackUplog.txt")))
                             {
-                                string textFile = Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\BackUplog.txt");
+                                string textFile = Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\BackUplog.txt");
                                 using (TextReader reader = File.OpenText(textFile))
                                 {
                                     string text;
@@ -269,7 +269,7 @@ namespace DuplicateFinder
                             {
                                 CurrentCount++;
                                 ShowProgressText("Restoring File " + CurrentCount + " of " + TotalCount);
-                                using (ZipFile zip = new ZipFile(System.IO.Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\BackUp.zip")))
+                                using (ZipFile zip = new ZipFile(System.IO.Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\BackUp.zip")))
                                 if (zip.ContainsEntry(bkf.UniqueName))
                                 {
                                     string destinationPath = pathList[bkf.UniqueName];
@@ -292,22 +292,22 @@ namespace DuplicateFinder
                                             using (FileStream output = File.Create(destinationFile)) { zip[bkf.UniqueName].Extract(output); }
                                             File.SetLastWriteTime(destinationFile, zip[bkf.UniqueName].LastModified);
                                             String createTime = destinationFile + ".clonecreate";
-                                            String Creationcreate = destinationFile + ".clonemodify";
+                                            String modifyTime = destinationFile + ".clonemodify";
                                             String accessTime = destinationFile + ".cloneaccess";
                                             if (File.Exists(createTime))
                                             {
-                                                File.SetCreationTime(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\" + bkf.UniqueName + ".clonecreate"), File.GetCreationTime(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\" + bkf.UniqueName + ".clonecreate")));
-                                                File.Copy(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\" + bkf.UniqueName + ".clonecreate"), createTime);
+                                                File.SetCreationTime(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\" + bkf.UniqueName + ".clonecreate"), File.GetCreationTime(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\" + bkf.UniqueName + ".clonecreate")));
+                                                File.Copy(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\" + bkf.UniqueName + ".clonecreate"), createTime);
                                             }
-                                            if (File.Exists(Creationcreate))
+                                            if (File.Exists(modifyTime))
                                             {
-                                                File.SetLastWriteTime(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\" + bkf.UniqueName + ".clonemodify"), File.GetLastWriteTime(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\" + bkf.UniqueName + ".clonemodify")));
-                                                File.Copy(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\" + bkf.UniqueName + ".clonemodify"), Creationcreate);
+                                                File.SetLastWriteTime(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\" + bkf.UniqueName + ".clonemodify"), File.GetLastWriteTime(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\" + bkf.UniqueName + ".clonemodify")));
+                                                File.Copy(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\" + bkf.UniqueName + ".clonemodify"), modifyTime);
                                             }
                                             if (File.Exists(accessTime))
                                             {
-                                                File.SetLastAccessTime(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\" + bkf.UniqueName + ".cloneaccess"), File.GetLastAccessTime(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\" + bkf.UniqueName + ".cloneaccess")));
-                                                File.Copy(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, ObjTwritter.TransactionId + "\\" + bkf.UniqueName + ".cloneaccess"), accessTime);
+                                                File.SetLastAccessTime(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\" + bkf.UniqueName + ".cloneaccess"), File.GetLastAccessTime(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\" + bkf.UniqueName + ".cloneaccess")));
+                                                File.Copy(Path.Combine(DuplicateFinder.Core.Functions.APPDATAPATH, transaction.TransactionId + "\\" + bkf.UniqueName + ".cloneaccess"), accessTime);
                                             }
                                             if (!(Path.GetExtension(destinationFile).Equals(".pdf") || Path.GetExtension(destinationFile).Equals(".db")))
                                             {
@@ -328,7 +328,7 @@ namespace DuplicateFinder
                                         zip.RemoveEntry(bkf.UniqueName);
                                         zip.Save();
                                         string updatekey = DuplicateFinder.Core.RegistryHelper.GetRegistryKeyValue("FreeSpace").ToString();
-                                        DuplicateFinder.Core.RegistryHelper.SetRegistryKeyValue("FreeSpace", (Object)(Convert.ToInt64(updatekey) - bkf.Length));
+                                        DuplicateFinder.Core.RegistryHelper.SetRegistryKeyValue("FreeSpace", Convert.ToInt64(updatekey) - bkf.Length);
                                         Dispatcher.Invoke(() => rstview.lstBackFileCollection.Remove(bkf));
                                     }
                                 }
@@ -345,9 +345,9 @@ namespace DuplicateFinder
                                 HideProgress();
                                 return;
                             }
-                            ObjTwritter.IsRestored = true;
-                            ObjTwritter.RestoreDate = DateTime.Now;
-                            ObjTwritter.Save();
+                            transaction.IsRestored = true;
+                            transaction.RestoreDate = DateTime.Now;
+                            transaction.Save();
                             HideProgress();
                             LoadHistoryDetails();
                             if (failedCount > 0) { CustomMessageBox.Show(failedCount + " file(s) could not be restored.", "Clone Files Checker", MessageBoxButton.OK, MessageBoxImage.Hand); }

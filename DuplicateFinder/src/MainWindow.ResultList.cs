@@ -32,7 +32,7 @@ namespace DuplicateFinder {
 
             //Grouping the file based on key hashcode
             Dictionary<string, int> groupcollections = new Dictionary<string, int>();
-            int trackvlcfiles = 0, grpsequence = 0, totalcount = _finder.Files.Count;
+            int processedCount = 0, grpsequence = 0, totalcount = _finder.Files.Count;
 
             if (!IsShowProgress) {
                 this.ShowProgress(true);
@@ -47,8 +47,8 @@ namespace DuplicateFinder {
                                          lstCollection.OrderBy(x => x.SizeLong).ThenBy(y => y.GrpNumber)) {
                             // ProgressChanged runs on the UI thread, so rows are added to the
                             // bound collection there rather than in DoWork.
-                            worker.ReportProgress(trackvlcfiles, groupitem);
-                            trackvlcfiles++;
+                            worker.ReportProgress(processedCount, groupitem);
+                            processedCount++;
                         }
                     });
                     worker.ProgressChanged += new ProgressChangedEventHandler((sender, args) => {
@@ -127,11 +127,11 @@ namespace DuplicateFinder {
                     fStruct.GrpNumber = grpVal;
                     lstCollection.Add(fStruct);
                     fStruct = null;
-                    trackvlcfiles++;
+                    processedCount++;
                     // IsShowProgress is always true in this branch, so every file advances the
                     // progress bar; with 10 files the count runs 1 through 10 of 10.
                     if (IsShowProgress)
-                        pgb.SetProgressProcessCount(trackvlcfiles, totalcount, trackvlcfiles.ToString(),"");
+                        pgb.SetProgressProcessCount(processedCount, totalcount, processedCount.ToString(),"");
                 }
             }
         }
@@ -141,7 +141,7 @@ namespace DuplicateFinder {
 
             //Grouping the file based on key hashcode
             Dictionary<string, int> groupcollections = new Dictionary<string, int>();
-            int trackvlcfiles = 0, grpsequence = 0, totalcount = _finder.Files.Count;
+            int processedCount = 0, grpsequence = 0, totalcount = _finder.Files.Count;
 
             if (!IsShowProgress) {
                 this.ShowProgress(true);
@@ -152,8 +152,8 @@ namespace DuplicateFinder {
                         foreach (DuplicateFilesList groupitem in
                              descending ? lstCollection.OrderByDescending(x => x.Key).ThenBy(y => y.SizeLong) :
                                           lstCollection.OrderBy(x => x.Key).ThenBy(y => y.SizeLong)) {
-                            worker.ReportProgress(trackvlcfiles, groupitem);
-                            trackvlcfiles++;
+                            worker.ReportProgress(processedCount, groupitem);
+                            processedCount++;
                         }
                     });
                     worker.ProgressChanged += new ProgressChangedEventHandler((sender, args) => {
@@ -229,9 +229,9 @@ namespace DuplicateFinder {
                     fStruct.GrpNumber = grpVal;
                     lstCollection.Add(fStruct);
                     fStruct = null;
-                    trackvlcfiles++;
+                    processedCount++;
                     if (IsShowProgress)
-                        pgb.SetProgressProcessCount(trackvlcfiles, totalcount, trackvlcfiles.ToString(), "");
+                        pgb.SetProgressProcessCount(processedCount, totalcount, processedCount.ToString(), "");
                 }
             }
         }

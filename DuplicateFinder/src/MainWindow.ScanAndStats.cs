@@ -220,8 +220,8 @@ namespace DuplicateFinder
             {
                 // The header's ToString text ends with its caption after the colon; that caption
                 // picks the width rule below.
-                string str = originalSource.ToString().Substring(originalSource.ToString().IndexOf(':') + 2).Trim();
-                switch (str)
+                string caption = originalSource.ToString().Substring(originalSource.ToString().IndexOf(':') + 2).Trim();
+                switch (caption)
                 {
                     case "Group":
                         // Fixed-width columns are reset on every drag, so the user cannot resize
@@ -292,11 +292,11 @@ namespace DuplicateFinder
         /// </summary>
         public T GetVisualParent<T>(object childObject) where T : Visual
         {
-            for (DependencyObject obj2 = childObject as DependencyObject; obj2 != null; obj2 = VisualTreeHelper.GetParent(obj2))
+            for (DependencyObject current = childObject as DependencyObject; current != null; current = VisualTreeHelper.GetParent(current))
             {
-                if (obj2 is T)
+                if (current is T)
                 {
-                    return (obj2 as T);
+                    return (current as T);
                 }
             }
             return null;

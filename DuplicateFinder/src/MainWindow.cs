@@ -27,7 +27,7 @@ using TransactionWriter = DuplicateFinder.Core.TransactionWriter;
 
 namespace DuplicateFinder
 {
-	public partial class MainWindow : Window, IComponentConnector, IStyleConnector
+	public partial class MainWindow : Window
 	{
 		internal static MainWindow.ProcessArgDelegate ProcessArg;
 
@@ -57,7 +57,7 @@ namespace DuplicateFinder
 
 		private bool IsItunesAvailable;
 
-		private cDuplicateFinder withEventsField__finder;
+		private cDuplicateFinder finder;
 
 		public bool IsCloudScanStoped;
 
@@ -140,22 +140,22 @@ namespace DuplicateFinder
 		{
 			get
 			{
-				return withEventsField__finder;
+				return finder;
 			}
 			set
 			{
 				// Unhooks HasStopped from the old finder before swapping, so a replaced finder
 				// cannot raise _finder_HasStopped against this window.
-				if (withEventsField__finder != null)
+				if (finder != null)
 				{
-					withEventsField__finder.HasStopped -= _finder_HasStopped;
+					finder.HasStopped -= _finder_HasStopped;
 				}
-				withEventsField__finder = value;
+				finder = value;
 				// Hooks HasStopped only on a non-null finder, so assigning null leaves no handler
 				// attached.
-				if (withEventsField__finder != null)
+				if (finder != null)
 				{
-					withEventsField__finder.HasStopped += _finder_HasStopped;
+					finder.HasStopped += _finder_HasStopped;
 				}
 			}
 		}
@@ -217,7 +217,7 @@ namespace DuplicateFinder
 			{
 				// An argument containing :" is cut to its drive letter and colon, then a backslash
 				// is added; for example C:" becomes C:\.
-				if (arg.Trim() != string.Empty && arg.ToString().Contains(":\""))
+				if (arg.Trim() != string.Empty && arg.Contains(":\""))
 				{
 					arg = arg.Substring(0, 2) + "\\";
 				}
@@ -225,11 +225,11 @@ namespace DuplicateFinder
 				// backslash, the last segment is mapped to a folder under the user's Windows
 				// Libraries directory. Without one, the argument becomes the root of the system
 				// drive.
-				if (arg.ToString().Contains("::"))
+				if (arg.Contains("::"))
 				{
-					if (Enumerable.Count((IEnumerable<string>)arg.Split('\\')) > 1)
+					if (arg.Split('\\').Count() > 1)
 					{
-						arg = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Microsoft\\Windows\\Libraries\\" + Enumerable.Last((IEnumerable<string>)arg.Split('\\'));
+						arg = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Microsoft\\Windows\\Libraries\\" + arg.Split('\\').Last();
 					}
 					else
 					{
@@ -239,10 +239,10 @@ namespace DuplicateFinder
 				if (arg.Trim() != string.Empty)
 				{
 					ListBoxItem listBoxItem = new ListBoxItem();
-					listBoxItem.Content = arg.ToString();
+					listBoxItem.Content = arg;
 					// A folder already in the include list is not added again. New folders go
 					// first and are selected.
-					if (lstIncludeDir == null || !Functions.ISItemExist(lstIncludeDir, ((object)listBoxItem.Content).ToString()))
+					if (lstIncludeDir == null || !Functions.ISItemExist(lstIncludeDir, listBoxItem.Content.ToString()))
 					{
 						lstIncludeDir.Items.Insert(0, listBoxItem);
 						lstIncludeDir.SelectedIndex = 0;
@@ -366,15 +366,15 @@ namespace DuplicateFinder
 			ListBoxItem listBoxItem = new ListBoxItem();
 			// The start folder goes through the same :" and :: mapping as arguments handled by
 			// ProcessArg.
-			if (folderpath.ToString().Contains(":\""))
+			if (folderpath.Contains(":\""))
 			{
 				folderpath = folderpath.Substring(0, 2) + "\\";
 			}
-			if (folderpath.ToString().Contains("::"))
+			if (folderpath.Contains("::"))
 			{
-				if (Enumerable.Count((IEnumerable<string>)folderpath.Split('\\')) > 1)
+				if (folderpath.Split('\\').Count() > 1)
 				{
-					folderpath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Microsoft\\Windows\\Libraries\\" + Enumerable.Last((IEnumerable<string>)folderpath.Split('\\'));
+					folderpath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Microsoft\\Windows\\Libraries\\" + folderpath.Split('\\').Last();
 				}
 				else
 				{
@@ -382,7 +382,7 @@ namespace DuplicateFinder
 				}
 			}
 			listBoxItem.Content = folderpath;
-			if (lstIncludeDir == null || !Functions.ISItemExist(lstIncludeDir, ((object)listBoxItem.Content).ToString()))
+			if (lstIncludeDir == null || !Functions.ISItemExist(lstIncludeDir, listBoxItem.Content.ToString()))
 			{
 				lstIncludeDir.Items.Insert(0, listBoxItem);
 				lstIncludeDir.SelectedIndex = 0;
@@ -519,7 +519,7 @@ namespace DuplicateFinder
 				WmGetMinMaxInfo(hwnd, lParam);
 				handled = true;
 			}
-			return (IntPtr)0;
+			return IntPtr.Zero;
 		}
 
 		private void win_SourceInitialized(object sender, EventArgs e)

@@ -213,12 +213,12 @@ namespace DuplicateFinder
                 // whole folder, backup included, is removed recursively before the list is
                 // rebuilt.
                 string TransactionName = (e.Source as Button).Tag.ToString();
-                string Directory = System.IO.Path.Combine(Functions.APPDATAPATH, TransactionName);
-                if (System.IO.Directory.Exists(Directory))
+                string folder = System.IO.Path.Combine(Functions.APPDATAPATH, TransactionName);
+                if (Directory.Exists(folder))
                 {
                     try
                     {
-                        System.IO.Directory.Delete(Directory, true);
+                        Directory.Delete(folder, true);
                     }
                     catch (Exception ex)
                     {
@@ -525,7 +525,7 @@ namespace DuplicateFinder
                         // Windows library files list their folders as knownfolder GUIDs; each GUID
                         // is resolved to a real path through the shell, and the buffer it returns
                         // is freed with FreeCoTaskMem as the API requires.
-                        IntPtr Jnk = new IntPtr();
+                        IntPtr pathPointer = new IntPtr();
                         using (var searchReader = XmlReader.Create(Item.Content.ToString()))
                         {
                             while (searchReader.ReadToFollowing("simpleLocation"))
@@ -538,9 +538,9 @@ namespace DuplicateFinder
                                 {
                                     path = path.Replace("knownfolder:{", "");
                                     path = path.Replace("}", "");
-                                    SHGetKnownFolderPath(new Guid(path), 0, IntPtr.Zero, ref Jnk);
-                                    path = Marshal.PtrToStringUni(Jnk);
-                                    Marshal.FreeCoTaskMem(Jnk);
+                                    SHGetKnownFolderPath(new Guid(path), 0, IntPtr.Zero, ref pathPointer);
+                                    path = Marshal.PtrToStringUni(pathPointer);
+                                    Marshal.FreeCoTaskMem(pathPointer);
                                     _finder.IncludedDirectories.Add(path);
                                 }
                             }
@@ -651,7 +651,7 @@ namespace DuplicateFinder
                 {
                     if (Item.Content.ToString().Contains(".library-ms"))
                     {
-                        IntPtr Jnk = new IntPtr();
+                        IntPtr pathPointer = new IntPtr();
                         using (var searchReader = XmlReader.Create(Item.Content.ToString()))
                         {
                             while (searchReader.ReadToFollowing("simpleLocation"))
@@ -662,9 +662,9 @@ namespace DuplicateFinder
                                 {
                                     path = path.Replace("knownfolder:{", "");
                                     path = path.Replace("}", "");
-                                    SHGetKnownFolderPath(new Guid(path), 0, IntPtr.Zero, ref Jnk);
-                                    path = Marshal.PtrToStringUni(Jnk);
-                                    Marshal.FreeCoTaskMem(Jnk);
+                                    SHGetKnownFolderPath(new Guid(path), 0, IntPtr.Zero, ref pathPointer);
+                                    path = Marshal.PtrToStringUni(pathPointer);
+                                    Marshal.FreeCoTaskMem(pathPointer);
                                     _finder.IncludedDirectories.Add(path);
                                 }
                             }

@@ -49,7 +49,7 @@ namespace DuplicateFinder.UserControls
         /// Each Loaded event starts a fresh scan with a new worker, so reloading the control
         /// rescans the library into an emptied list.
         /// </summary>
-        private void UserControl_Loaded_1(object sender, RoutedEventArgs e)
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             lstDeadTracks.Clear();
             lblStatus.Content = "Connecting with iTunes....";
