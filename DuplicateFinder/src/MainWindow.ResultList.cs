@@ -294,8 +294,7 @@ namespace DuplicateFinder {
             // the group act as a single-choice set.
             int groupcount = VisualTreeHelper.GetChildrenCount((sender as ToggleButton).Parent);
             for (int i = 0; i < groupcount; i++) {
-                ToggleButton tb = null;
-                tb = VisualTreeHelper.GetChild((sender as ToggleButton).Parent, i) as ToggleButton;
+                ToggleButton tb = VisualTreeHelper.GetChild((sender as ToggleButton).Parent, i) as ToggleButton;
                 if (tb != null) {
                     tb.IsChecked = false;
                 }
@@ -358,8 +357,7 @@ namespace DuplicateFinder {
         private void ToggleButton_Click(object sender, RoutedEventArgs e) {
             int groupcount = VisualTreeHelper.GetChildrenCount((sender as ToggleButton).Parent);
             for (int i = 0; i < groupcount; i++) {
-                ToggleButton tb = null;
-                tb = VisualTreeHelper.GetChild((sender as ToggleButton).Parent, i) as ToggleButton;
+                ToggleButton tb = VisualTreeHelper.GetChild((sender as ToggleButton).Parent, i) as ToggleButton;
                 if (tb != null) {
                     tb.IsChecked = false;
                 }
@@ -418,9 +416,7 @@ namespace DuplicateFinder {
             // ensured so explorer.exe can be appended directly.
             if (string.IsNullOrEmpty(explorerPath.Trim())) explorerPath = @"C:\Windows\";
             if (!explorerPath.EndsWith(@"\")) explorerPath = explorerPath + @"\";
-            FileInfo fi = null;
-
-            fi = new FileInfo(selectedItem.FilePath);
+            FileInfo fi = new FileInfo(selectedItem.FilePath);
             if (System.IO.File.Exists(selectedItem.FilePath)) {
                 var p = new Process();
                 // The /select switch opens Explorer on the containing folder with the file
@@ -470,7 +466,7 @@ namespace DuplicateFinder {
         //----------on selectoption selected----------
         private void lvFileItem_Checked(object sender, RoutedEventArgs e) {
             // The process button is enabled while at least one row in the list is checked.
-            int currentcheckbox = ((IEnumerable)lvFiles.Items).Cast<DuplicateFilesList>().Where(j => j.Checked == true).Count();
+            int currentcheckbox = lvFiles.Items.Cast<DuplicateFilesList>().Where(j => j.Checked == true).Count();
             if (currentcheckbox > 0) {
                 btnSelectProcessing.IsEnabled = true;
             } else {
@@ -588,9 +584,9 @@ namespace DuplicateFinder {
                             // none of its file rows is left unchecked, its first file row is
                             // unchecked so every group keeps at least one file.
                             if (originalItem != null && originalItem.GrpNumber != item.GrpNumber) {
-                                var allUnselected = items
+                                var anyUnchecked = items
                                     .Any(j => j.GrpNumber == originalItem.GrpNumber && !j.IsGroup && j.Checked == false);
-                                if (!allUnselected) {
+                                if (!anyUnchecked) {
                                     var FirstItem = items
                                             .FirstOrDefault(j => j.GrpNumber == originalItem.GrpNumber && !j.IsGroup);
                                     FirstItem.Checked = false;
@@ -601,9 +597,9 @@ namespace DuplicateFinder {
                             }
 
                             if (trackers == items.Count) {
-                                var allUnselected = items
+                                var anyUnchecked = items
                                     .Any(j => j.GrpNumber == originalItem.GrpNumber && !j.IsGroup && j.Checked == false);
-                                if (!allUnselected) {
+                                if (!anyUnchecked) {
                                     var FirstItem = items
                                             .FirstOrDefault(j => j.GrpNumber == originalItem.GrpNumber && !j.IsGroup);
                                     FirstItem.Checked = false;

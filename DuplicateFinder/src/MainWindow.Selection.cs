@@ -58,7 +58,7 @@ namespace DuplicateFinder {
 						ShowProgress();
 
 						int row = 0;
-						bool orginalGroup = false;
+						bool groupActionDone = false;
 						foreach (DuplicateFilesList item in lvFiles.Items) {
 							row++;
 
@@ -66,11 +66,11 @@ namespace DuplicateFinder {
 								// The header's ActionDone decides whether the file rows under it
 								// get marked. Files in a group already acted on stay unmarked, and
 								// so does any file whose own ActionDone is set.
-								orginalGroup = item.ActionDone;
+								groupActionDone = item.ActionDone;
 								continue;
 							}
 
-							if (!orginalGroup && !item.ActionDone)
+							if (!groupActionDone && !item.ActionDone)
 								item.Checked = true;
 
 							// A change of GrpNumber means the previous group is complete. The new
@@ -150,16 +150,16 @@ namespace DuplicateFinder {
 
 						int row = 0;
 
-						bool orginalGroup = false;
+						bool groupActionDone = false;
 						foreach (DuplicateFilesList item in lvFiles.Items) {
 							row++;
 
 							if (item.IsGroup) {
-								orginalGroup = item.ActionDone;
+								groupActionDone = item.ActionDone;
 								continue;
 							}
 
-							if (!orginalGroup && !item.ActionDone)
+							if (!groupActionDone && !item.ActionDone)
 								item.Checked = true;
 
 							if (OriginalItem != null && OriginalItem.GrpNumber != item.GrpNumber) {
@@ -223,17 +223,17 @@ namespace DuplicateFinder {
 						ShowProgress();
 
 						int row = 0;
-						bool orginalGroup = false;
+						bool groupActionDone = false;
 
 						foreach (DuplicateFilesList item in lvFiles.Items) {
 							row++;
 
 							if (item.IsGroup) {
-								orginalGroup = item.ActionDone;
+								groupActionDone = item.ActionDone;
 								continue;
 							}
 
-							if (!orginalGroup && !item.ActionDone)
+							if (!groupActionDone && !item.ActionDone)
 								item.Checked = true;
 
 							// On a group change the previous group's lowest-bit-rate row is
@@ -300,16 +300,16 @@ namespace DuplicateFinder {
 
 						int row = 0;
 
-						bool orginalGroup = false;
+						bool groupActionDone = false;
 						foreach (DuplicateFilesList item in lvFiles.Items) {
 							row++;
 
 							if (item.IsGroup) {
-								orginalGroup = item.ActionDone;
+								groupActionDone = item.ActionDone;
 								continue;
 							}
 
-							if (!orginalGroup && !item.ActionDone)
+							if (!groupActionDone && !item.ActionDone)
 								item.Checked = true;
 
 							if (OriginalItem != null && OriginalItem.GrpNumber != item.GrpNumber) {
@@ -416,16 +416,16 @@ namespace DuplicateFinder {
 
 						int row = 0;
 
-						bool orginalGroup = false;
+						bool groupActionDone = false;
 						foreach (DuplicateFilesList item in lvFiles.Items) {
 							row++;
 
 							if (item.IsGroup) {
-								orginalGroup = item.ActionDone;
+								groupActionDone = item.ActionDone;
 								continue;
 							}
 
-							if (!orginalGroup && !item.ActionDone)
+							if (!groupActionDone && !item.ActionDone)
 								item.Checked = true;
 
 							if (OriginalItem != null && OriginalItem.GrpNumber != item.GrpNumber) {
@@ -486,16 +486,16 @@ namespace DuplicateFinder {
 
 						int row = 0;
 
-						bool orginalGroup = false;
+						bool groupActionDone = false;
 						foreach (DuplicateFilesList item in lvFiles.Items) {
 							row++;
 
 							if (item.IsGroup) {
-								orginalGroup = item.ActionDone;
+								groupActionDone = item.ActionDone;
 								continue;
 							}
 
-							if (!orginalGroup && !item.ActionDone)
+							if (!groupActionDone && !item.ActionDone)
 								item.Checked = true;
 
 							if (OriginalItem != null && OriginalItem.GrpNumber != item.GrpNumber) {
@@ -553,16 +553,16 @@ namespace DuplicateFinder {
 
 						int row = 0;
 
-						bool orginalGroup = false;
+						bool groupActionDone = false;
 						foreach (DuplicateFilesList item in lvFiles.Items) {
 							row++;
 
 							if (item.IsGroup) {
-								orginalGroup = item.ActionDone;
+								groupActionDone = item.ActionDone;
 								continue;
 							}
 
-							if (!orginalGroup && !item.ActionDone)
+							if (!groupActionDone && !item.ActionDone)
 								item.Checked = true;
 
 							if (OriginalItem != null && OriginalItem.GrpNumber != item.GrpNumber) {
@@ -623,16 +623,16 @@ namespace DuplicateFinder {
 
 						int row = 0;
 
-						bool orginalGroup = false;
+						bool groupActionDone = false;
 						foreach (DuplicateFilesList item in lvFiles.Items) {
 							row++;
 
 							if (item.IsGroup) {
-								orginalGroup = item.ActionDone;
+								groupActionDone = item.ActionDone;
 								continue;
 							}
 
-							if (!orginalGroup && !item.ActionDone)
+							if (!groupActionDone && !item.ActionDone)
 								item.Checked = true;
 
 							if (OriginalItem != null && OriginalItem.GrpNumber != item.GrpNumber) {
